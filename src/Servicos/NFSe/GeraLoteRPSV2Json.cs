@@ -1,0 +1,53 @@
+using Newtonsoft.Json;
+using System;
+using System.Xml;
+
+namespace Garlerex.Servicos.NFSe
+{
+    /// <summary>
+    /// Signs an RPS built from JSON and wraps it in a signed ABRASF batch request.
+    /// </summary>
+    public class GeraLoteRPSV2Json
+    {
+        private NFSe_Util.Util NFSe = new NFSe_Util.Util();
+
+        public string GerarLoteRPSV2Json(string codMunicipio, string nomeCertificado, string lote, string arquivoJSon)
+        {
+            int cStat = 0;
+            string msgResultado = "";
+
+            // The JSON must have a single root property for DeserializeXmlNode to succeed.
+            XmlDocument doc = JsonConvert.DeserializeXmlNode(arquivoJSon);
+            string XMLRPS = this.NFSe.Assinar(doc.OuterXml, "Rps", "Id", nomeCertificado, out cStat, out msgResultado);
+
+            // The CNPJ is the 14 characters after the 26-character tag sequence; if that tag is
+            // absent, IndexOf gives -1 and the offset lands at 25.
+            string CNPJ = XMLRPS.Substring(XMLRPS.IndexOf("<Prestador><CpfCnpj><Cnpj>")+26,14);
+            string InscMunicipal = "";
+
+            // The municipal registration is read only when both tags appear; 30 is the length of
+            // the opening tag sequence.
+            if (XMLRPS.IndexOf("</InscricaoMunicipal></Prestador>")> -1 && XMLRPS.IndexOf("</CpfCnpj><InscricaoMunicipal>") > -1)
+                InscMunicipal = XMLRPS.Substring(0, XMLRPS.IndexOf("</InscricaoMunicipal></Prestador>")).Substring(XMLRPS.IndexOf("</CpfCnpj><InscricaoMunicipal>") + 30);
+
+            XMLRPS = "<LoteRps xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaRps>" +
+                         "<Rps xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+XMLRPS+"</Rps>" +
+                          "</ListaRps></LoteRps>";
+            // Reparsing throws if the wrapped text is not well-formed XML.
+            doc.LoadXml(XMLRPS);
+
+            // Statuses from both signing calls are overwritten and never checked.
+            XMLRPS  = this.NFSe.Assinar(XMLRPS, "", "", nomeCertificado, out cStat, out msgResultado);
+
+            string XMLENVLOTE = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+
+                           "<LoteRps versao=\"2.03\"><NumeroLote>"+lote+"</NumeroLote><CpfCnpj>"+
+                           "<Cnpj>"+CNPJ+"</Cnpj></CpfCnpj>"+
+                            (InscMunicipal != "" ?  "<InscricaoMunicipal>" + InscMunicipal + "</InscricaoMunicipal>" : "")+
+                           "<QuantidadeRps>1</QuantidadeRps><ListaRps>"+
+                           XMLRPS+"</ListaRps></LoteRps></EnviarLoteRpsEnvio>";
+
+            
+            return XMLENVLOTE;
+        }
+    }
+}
