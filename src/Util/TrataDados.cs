@@ -5,7 +5,7 @@ namespace Garlerex.Util
     /// <summary>
     /// Métodos de tratamento para dados antes de serem enviados para o XML
     /// </summary>
-    internal class TrataDados
+    internal static class TrataDados
     {
         #region Métodos auxiliares proprietários
 
@@ -14,7 +14,7 @@ namespace Garlerex.Util
         /// </summary>
         /// <param name="dados">Dado original</param>
         /// <returns></returns>
-        public static string RetornaApenasNumeros(string dados)
+        public static string RetornaApenasNumeros(this string dados)
         {
             Regex regra = new Regex("[^\\d]");
             string r = regra.Replace(dados, "");
@@ -26,7 +26,7 @@ namespace Garlerex.Util
         /// </summary>
         /// <param name="dados">Documento que sejra tratado</param>
         /// <returns></returns>
-        public static string TratarCNPJCPF(string dados)
+        public static string TratarCNPJCPF(this string dados)
         {
             bool doctoTratado = false;
 

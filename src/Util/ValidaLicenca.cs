@@ -7,7 +7,14 @@ namespace Garlerex.Util
     {
         private const string hashRegistroWindows = "*Aj#82";
 
-        public enum Produto { CTeLibrary = 1, NFeLibrary = 3, NFSeLibrary = 4 };
+        public enum Produto { CTeLibrary = 1, NFeLibrary = 3, NFSeLibrary = 4, Transmissao, NFSe, ACBr2, NFeProc };
+
+        public enum Ambiente { Producao = 1, Homologacao = 2 };
+
+        public static bool ValidarLicenca(string licenca, Ambiente tipoAmbiente, Produto libraryOrigem, out string msgRetLiteral, out int cStat, bool consultaWS = false, string cnpjCpf = "")
+        {
+            return ValidarLicenca(licenca, (int)tipoAmbiente, libraryOrigem, out msgRetLiteral, out cStat, consultaWS, cnpjCpf);
+        }
 
         public static bool ValidarLicenca(string licenca, int tipoAmbiente, Produto libraryOrigem, out string msgRetLiteral, out int cStat, bool consultaWS = false, string cnpjCpf = "")
         {

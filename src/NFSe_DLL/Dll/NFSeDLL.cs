@@ -2,6 +2,8 @@ using NFSe_DLL.Servicos;
 using System.Runtime.InteropServices;
 using Garlerex.Servicos.NFSe;
 using Garlerex.Servicos.NFe;
+using PegaNomeCertificado = Garlerex.Servicos.NFSe.PegaNomeCertificado;
+using ValidaXML = Garlerex.Servicos.NFSe.ValidaXML;
 
 namespace NFSe_DLL.Dll
 {

@@ -1,7 +1,7 @@
 namespace Garlerex.Servicos.CTe
 {
 	using System;
-	using Util;
+	using global::Util;
 
 	internal class Cancelar
 	{		

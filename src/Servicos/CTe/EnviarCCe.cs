@@ -2,7 +2,7 @@ namespace Garlerex.Servicos.CTe
 {
 	using System;
 	using System.IO;
-	using Util;
+	using global::Util;
 
 	internal class EnviarCCe
 	{		

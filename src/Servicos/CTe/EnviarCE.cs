@@ -3,7 +3,7 @@ namespace Garlerex.Servicos.CTe
 	using System;
 	using System.Xml;
 	using System.Xml.Linq;
-	using Util;
+	using global::Util;
 
 	/// <summary>
 	/// Wraps the proof-of-delivery event call. Parameters arrive and leave as one XML string so

@@ -51,7 +51,7 @@ namespace Garlerex.Servicos.CTe
 
             // liberacao is always true here, unlike the other senders, which compute it from the
             // CNPJ.
-            if (!Garlerex.Util.ValidaLicenca.ValidarLicenca(licenca: vParams.licenca, tpAmb: vParams.tipoAmbiente, produto: Garlerex.Util.ValidaLicenca.Produto.CTeLibrary, msgResultado: out vParams.msgResultado, cStat: out vParams.cStat, liberacao: true, nroCNPJ: cnpjLicenca))
+            if (!Garlerex.Util.ValidaLicenca.ValidarLicenca(licenca: vParams.licenca, tipoAmbiente: vParams.tipoAmbiente, libraryOrigem: Garlerex.Util.ValidaLicenca.Produto.CTeLibrary, msgRetLiteral: out vParams.msgResultado, cStat: out vParams.cStat, consultaWS: true, cnpjCpf: cnpjLicenca))
             {
                 XmlvParams = ConverteToXML(vParams);
                 return false;
