@@ -154,8 +154,8 @@ namespace NFe_DLL.Dll
 
                 if (!tMed.Equals(""))
                 {
-                    // cStat is an int, and each comparison here uses a string argument.
-                    if (cStat.Equals("100") || cStat.Equals("150") || cStat.Equals("110") || cStat.Equals("301") || cStat.Equals("302"))
+                    // On these statuses tMed holds the authorised XML, written over both files.
+                    if (cStat == 100 || cStat == 150 || cStat == 110 || cStat == 301 || cStat == 302)
                     {
                         if (!ManipulaArquivos.GravarArquivo(out _gravarArq, tMed, arquivoAutorizado))
                         {

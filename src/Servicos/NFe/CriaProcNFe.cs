@@ -51,11 +51,12 @@ namespace Garlerex.Servicos.NFe
 
             if (string.IsNullOrEmpty(siglaWS))
             {
-                // On failure PegaUfXMLEnvio returns an error message instead of a UF, so cStat
-                // must be checked before the value is used.
+                // On failure PegaUfXMLEnvio returns an error message instead of a UF, handed back
+                // in msgResultado.
                 siglaWS = PegaUfXMLEnvio(pathXMLNFeAssinado, out cStat);
                 if (cStat == -1)
                 {
+                    msgResultado = siglaWS;
                     return false;
                 }
             }

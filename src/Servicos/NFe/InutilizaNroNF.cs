@@ -258,7 +258,7 @@ namespace Garlerex.Servicos.NFe
                     case "serie":
                         vParams.serie = vInnerText.Trim();
                         break;
-                    case "nrNFIn":
+                    case "nrNFIni":
                         vParams.nrNFIni = vInnerText.Trim();
                         break;
                     case "nrNFFim":
@@ -316,7 +316,7 @@ namespace Garlerex.Servicos.NFe
         }
 
         /// <summary>
-        /// Node names written here are lowercase and match the ones read in, except "nrNFIni".
+        /// Node names written here match the ones read in.
         /// </summary>
         private string ConverteToXML(tParams vParams)
         {
