@@ -48,8 +48,8 @@ namespace Garlerex.Servicos.NFe
             public string pathArquivoXML;
         };
         /// <summary>
-        /// Every early exit returns false without rewriting XmlvParams, so the caller does not see
-        /// msgResultado for those failures.
+        /// XmlvParams is rewritten on every exit, so the caller also sees msgResultado for the
+        /// failures.
         /// </summary>
         public bool NFeEnviarAtorInter(ref string XmlvParams)
         {
@@ -64,6 +64,7 @@ namespace Garlerex.Servicos.NFe
             if (!ValidarEnviarAtorInter("NFeEnviarAtorInter:", ref oParams.msgResultado, oParams.versao, oParams.tipoAmbiente,
                                         oParams.CNPJCPFAutor, oParams.chaveNFe, oParams.CNPJCPFAutorizado, oParams.tpAutor, oParams.tpAutorizacao))
             {
+                XmlvParams = ConverteToXML(oParams);
                 return false;
             }
 
@@ -74,6 +75,7 @@ namespace Garlerex.Servicos.NFe
                 /* Tratativa para encontrar o certificado digital instalado no windows do cliente*/
                 if (nfe.PegaNomeCertificado(ref oParams.nomeCertificado, ref oParams.msgResultado) > 5402)
                 {
+                    XmlvParams = ConverteToXML(oParams);
                     return false;
                 }
             }
@@ -87,6 +89,7 @@ namespace Garlerex.Servicos.NFe
             if (!ValidaLicenca.ValidarLicenca(licenca, TipoAmbiente, (ValidaLicenca.Produto)produtoLicenca, out oParams.msgResultado, out oParams.cStat, oParams.CNPJCPFAutor == "05164989000192" || oParams.CNPJCPFAutor == "02449691000130" || oParams.CNPJCPFAutor == "07728545000168", oParams.CNPJCPFAutor))
             {
                 oParams.msgResultado = "NFeEnviarAtorInter: " + oParams.msgResultado;
+                XmlvParams = ConverteToXML(oParams);
                 return false;
             }
 
