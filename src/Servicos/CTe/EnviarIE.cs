@@ -82,8 +82,8 @@ namespace Garlerex.Servicos.CTe
                 //Encode em base 64
                 string vPathImgTentativaEntrega64 = cte.encodeBase64(vParams.pathImageTentativaEntregaHash, ref vParams.cStat, ref vParams.msgResultado);
                 // encodeBase64 signals success with cStat 7340. Any other value ends the call
-                // here.
-                if (vParams.cStat != 7340) { return false; }
+                // here, with the result written back into XmlvParams.
+                if (vParams.cStat != 7340) { XmlvParams = ConverteToXML(vParams); return false; }
 
                 //Gerando hash
                 hashEntrega = cte.calcSha1(vParams.chCTe + vPathImgTentativaEntrega64);

@@ -121,10 +121,10 @@ namespace Garlerex.Servicos.CTe
             string msgResultado;
             // The write happens only after authorization. If it fails, the method returns false
             // even though SEFAZ accepted the document, and retNumProtocolo still holds the
-            // protocol.
+            // protocol; the save error follows the authority's message after a "|".
             if (!ManipulaArquivo.gravarArquivo(out msgResultado, xmlretorno, ArquivoXMLAutorizado))
             {
-                retMsgResultado = string.Join("|", new string[] { msgResultado, msgResultado});
+                retMsgResultado = string.Join("|", retMsgResultado, msgResultado);
                 return false;
             }
 
