@@ -150,8 +150,7 @@ namespace Garlerex.Tests
         [Fact]
         public void EnviarPedProrrogECancelarOPedido()
         {
-            // Itens montados como itemPedProrrog os devolve.
-            string itens = "<itemPedido numItem=\"1\"><qtdeItem>1.00</qtdeItem></itemPedido>";
+            string itens = nfe.itemPedProrrog("1", "1.00");
             string xmlvParams = Params(("siglaWS", "SP"), ("tipoAmbiente", 2), ("nomeCertificado", Cert), ("versao", "4.00"),
                 ("chaveNFe", Chave), ("nProtocolo", Protocolo), ("itensPedido", itens), ("tpEvento", "111500"),
                 ("nroSeq", 1), ("arquivoRetorno", Arquivo("prorrog.xml")), ("licenca", ""));
