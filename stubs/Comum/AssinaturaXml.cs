@@ -44,7 +44,7 @@ namespace Comum
 
         private static XmlElement Assinatura(XmlDocument doc, string uri, X509Certificate2 cert)
         {
-            SignedXml signedXml = new IdSignedXml(doc);
+            SignedXml signedXml = new SignedXml(doc);
             signedXml.SigningKey = cert.PrivateKey;
             signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
             signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigC14NTransformUrl;
@@ -82,7 +82,7 @@ namespace Comum
             X509Certificate2 cert = null;
             foreach (XmlElement assinatura in assinaturas)
             {
-                SignedXml signedXml = new IdSignedXml(doc);
+                SignedXml signedXml = new SignedXml(doc);
                 signedXml.LoadXml(assinatura);
                 foreach (KeyInfoClause clausula in signedXml.KeyInfo)
                 {
@@ -98,24 +98,6 @@ namespace Comum
 
             msg = "Assinatura digital válida.";
             return cert;
-        }
-
-        /// <summary>
-        /// Acha os elementos referenciados também pelo atributo "Id" (o padrão só conhece "id"/"ID").
-        /// </summary>
-        private class IdSignedXml : SignedXml
-        {
-            public IdSignedXml(XmlDocument doc) : base(doc)
-            {
-            }
-
-            public override XmlElement GetIdElement(XmlDocument document, string idValue)
-            {
-                XmlElement elemento = base.GetIdElement(document, idValue);
-                if (elemento == null)
-                    elemento = document.SelectSingleNode("//*[@Id='" + idValue + "']") as XmlElement;
-                return elemento;
-            }
         }
     }
 }
