@@ -19,22 +19,29 @@ namespace CTe_Util
         /// </summary>
         public int PegaNomeCertificado(ref string nomeCertificado, ref string msg)
         {
-            bool escolhido = string.IsNullOrWhiteSpace(nomeCertificado);
-            X509Certificate2 cert = Certificados.Buscar(nomeCertificado, out msg);
-            if (cert == null)
-                return 2;
-            nomeCertificado = cert.Subject;
-            return escolhido ? 1 : 0;
+            return EscolherCertificado(ref nomeCertificado, ref msg, out _);
         }
 
         public int PegaDadosCertificado(ref string nome, ref string msg, ref string titular, ref string CNPJ,
             ref string nroSerie, ref string emissor, ref string dtInicioValidade, ref string dtFimValidade)
         {
-            int cStat = PegaNomeCertificado(ref nome, ref msg);
-            if (cStat > 1)
-                return cStat;
-            Certificados.Dados(Certificados.Buscar(nome, out msg), ref titular, ref CNPJ, ref nroSerie, ref emissor, ref dtInicioValidade, ref dtFimValidade);
+            int cStat = EscolherCertificado(ref nome, ref msg, out X509Certificate2 cert);
+            if (cert != null)
+                Certificados.Dados(cert, ref titular, ref CNPJ, ref nroSerie, ref emissor, ref dtInicioValidade, ref dtFimValidade);
             return cStat;
+        }
+
+        /// <summary>
+        /// Escolhe o certificado (ver PegaNomeCertificado) e o devolve, ou null quando não há.
+        /// </summary>
+        private static int EscolherCertificado(ref string nomeCertificado, ref string msg, out X509Certificate2 cert)
+        {
+            bool escolhido = string.IsNullOrWhiteSpace(nomeCertificado);
+            cert = Certificados.Buscar(nomeCertificado, out msg);
+            if (cert == null)
+                return 2;
+            nomeCertificado = cert.Subject;
+            return escolhido ? 1 : 0;
         }
     }
 }

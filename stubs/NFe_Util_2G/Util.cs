@@ -19,22 +19,29 @@ namespace NFe_Util_2G
         /// </summary>
         public int PegaNomeCertificado(ref string nome, ref string msg)
         {
-            bool escolhido = string.IsNullOrWhiteSpace(nome);
-            X509Certificate2 cert = Certificados.Buscar(nome, out msg);
-            if (cert == null)
-                return 5403;
-            nome = cert.Subject;
-            return escolhido ? 5402 : 5401;
+            return EscolherCertificado(ref nome, ref msg, out _);
         }
 
         public int PegaDadosCertificado(ref string nome, ref string msg, ref string titular, ref string CNPJ,
             ref string numSerie, ref string emissor, ref string iniVal, ref string fimVal)
         {
-            int cStat = PegaNomeCertificado(ref nome, ref msg);
-            if (cStat > 5402)
-                return cStat;
-            Certificados.Dados(Certificados.Buscar(nome, out msg), ref titular, ref CNPJ, ref numSerie, ref emissor, ref iniVal, ref fimVal);
+            int cStat = EscolherCertificado(ref nome, ref msg, out X509Certificate2 cert);
+            if (cert != null)
+                Certificados.Dados(cert, ref titular, ref CNPJ, ref numSerie, ref emissor, ref iniVal, ref fimVal);
             return cStat;
+        }
+
+        /// <summary>
+        /// Escolhe o certificado (ver PegaNomeCertificado) e o devolve, ou null quando não há.
+        /// </summary>
+        private static int EscolherCertificado(ref string nome, ref string msg, out X509Certificate2 cert)
+        {
+            bool escolhido = string.IsNullOrWhiteSpace(nome);
+            cert = Certificados.Buscar(nome, out msg);
+            if (cert == null)
+                return 5403;
+            nome = cert.Subject;
+            return escolhido ? 5402 : 5401;
         }
     }
 }
