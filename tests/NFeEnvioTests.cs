@@ -237,6 +237,49 @@ namespace Garlerex.Tests
         }
 
         [Fact]
+        public void CancelamentoRegistradoChegaAConsultaEAoProcNFe()
+        {
+            string chave = Chave(), autorizado = Enviar(chave, "99888777000166", out int cStat, out _);
+            Assert.Equal(100, cStat);
+            string msgDados = "";
+            nfe.CancelarNFeEv("SP", 2, "", "4.00", ref msgDados, out _, out cStat, out _, chave, "135240000000001",
+                "Cancelamento por erro de digitação", "", out string nProtCanc, out _, "", "", "", "", out _, "", "");
+            Assert.Equal(135, cStat);
+
+            string proc = Path.Combine(pasta, "proc-can.xml");
+            Assert.True(nfe.CriarProcNFe(autorizado, out string protocolo, out string retCancNFe, out cStat, "", out string msg, out _,
+                out int gravacao, "", "", "", proc, "", out string retXml));
+            Assert.Equal(6217, cStat);
+            Assert.StartsWith("<procEventoNFe", retCancNFe);
+            Assert.Contains("<nProt>" + nProtCanc + "</nProt>", retCancNFe);
+            Assert.Equal(retXml, File.ReadAllText(proc));
+            Assert.Contains("<nProt>" + protocolo + "</nProt>", retXml);
+
+            Assert.True(nfe.ConsultarNFe("SP", 2, "", "4.00", out cStat, out _, out string msgRetWS, out msg, chave, "", "", ""));
+            Assert.Equal(101, cStat);
+            Assert.Contains("<procEventoNFe", msgRetWS);
+        }
+
+        [Fact]
+        public void CancelamentoEmProducaoERecusadoPelaLicencaSemRegistrarNemGravar()
+        {
+            string chave = Chave();
+            Enviar(chave, "99888777000166", out int cStat, out _);
+            string msgDados = "", saida = Path.Combine(pasta, "producao");
+            Directory.CreateDirectory(saida);
+            Assert.True(nfe.CancelarNFeEv("SP", 1, "", "4.00", ref msgDados, out string msgRetWS, out cStat, out string msg, chave,
+                "135240000000001", "Cancelamento por erro de digitação", "", out string nProtCanc, out _, "", "", "",
+                "ABCD-1234-EFGH", out string xmlRet, saida, saida));
+            Assert.Equal(-99, cStat);
+            Assert.Equal("Não foi possível confirmar a licença: o serviço de licenças não está acessível nesta máquina.", msg);
+            Assert.Equal("", msgDados + msgRetWS + nProtCanc + xmlRet);
+            Assert.Empty(Directory.GetFiles(saida));
+
+            Assert.True(nfe.ConsultarNFe("SP", 2, "", "4.00", out cStat, out _, out _, out _, chave, "", "", ""));
+            Assert.Equal(100, cStat);
+        }
+
+        [Fact]
         public void ProducaoSemServicoDeLicencaNaoEnviaNFe()
         {
             string xml = NFe(Chave(), "1"), arquivo = Gravar("producao.xml", xml), autorizado = Path.Combine(pasta, "producao-aut.xml");

@@ -32,6 +32,8 @@ namespace CTe_Util
             ref string nrReciboEnvio, ref string retDhProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cdRetorno, out msgResultado))
+                return "";
             if (siglaWS.StartsWith("SVC"))
             {
                 cdRetorno = 3;
@@ -52,7 +54,8 @@ namespace CTe_Util
             ref string msgDados, ref string msgRetWS, ref string msgResultado, ref string nProtocoloAutorizado,
             string proxy, string usuario, string senha, string licenca)
         {
-            int cStat = 0;
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out int cStat, out msgResultado))
+                return cStat;
             string lote = "<enviCTe versao=\"" + versao + "\" xmlns=\"" + NSCTe + "\"><idLote>1</idLote>" +
                           Autoridades.DocumentoCTe(xml, out _).OuterXml + "</enviCTe>";
             if (TrocarComServico(Autoridades.CTeRecepcao, nomeCert, lote, lote.Contains("<Signature") ? "" : "infCte",
@@ -68,6 +71,8 @@ namespace CTe_Util
             ref string retNumProtocolo, ref string retDataProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cStat, out msgResultado))
+                return "";
             string proc = AutorizarDocumentoCTe(Autoridades.CTeRecepcaoOS, nomeCert, xml, ref msgDados, ref msgRetWS,
                                                 ref cStat, ref msgResultado, ref retNumProtocolo, ref retDataProtocolo);
             retXMLAssinado = msgDados;
@@ -82,6 +87,8 @@ namespace CTe_Util
             ref string retNProtocolo, ref string retDProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cStat, out msgResultado))
+                return "";
             string proc = AutorizarDocumentoCTe(Autoridades.CTeRecepcaoGTVe, nomeCert, xml, ref msgDados, ref msgRetWS,
                                                 ref cStat, ref msgResultado, ref retNProtocolo, ref retDProtocolo);
             retGTVeAssinadoXML = msgDados;
@@ -96,6 +103,8 @@ namespace CTe_Util
             string arquivoXMLInfGTV, string dhEvento, ref string nProt, ref string dProt, string proxy, string usuario,
             string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             if (!File.Exists(arquivoXMLInfGTV))
             {
                 cStat = -3;
@@ -116,6 +125,8 @@ namespace CTe_Util
             string CNPJTomador, string xObs, string dhEvento, ref string nProtocolo, ref string retDhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(ambiente, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(ambiente, nomeCert, versao, chaveCTe, CNPJTomador, "610110", 1, dhEvento,
                 "<evPrestDesacordo>" + Campo("descEvento", "Prestacao do Servico em Desacordo") + Campo("indDesacordoOper", 1) +
                 Campo("xObs", xObs) + "</evPrestDesacordo>",
@@ -163,7 +174,8 @@ namespace CTe_Util
             ref string msgDados, ref string msgRetWS, ref string msgResultado, string proxy, string usuario,
             string senha, string licenca)
         {
-            int cStat = 0;
+            if (Licenca.Recusar(tpAmb, out int cStat, out msgResultado))
+                return cStat;
             string pedido = "<consReciCTe versao=\"" + versaoXML + "\" xmlns=\"" + NSCTe + "\">" + Campo("tpAmb", tpAmb) +
                             Campo("nRec", nrRecibo) + "</consReciCTe>";
             XmlDocument ret = TrocarComServico(Autoridades.CTeRetRecepcao, nomeCert, pedido, "", ref msgDados, ref msgRetWS,
@@ -194,6 +206,8 @@ namespace CTe_Util
             string justificativa, string dhEvento, ref string nProtCanc, ref string dhProtCanc, string proxy,
             string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versaoXML, chaveCTe, EmitenteCTe(chaveCTe), "110111", 1, dhEvento,
                 "<evCancCTe>" + Campo("descEvento", "Cancelamento") + Campo("nProt", nProtAut) + Campo("xJust", justificativa) + "</evCancCTe>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref nProtCanc, ref dhProtCanc);
@@ -218,6 +232,8 @@ namespace CTe_Util
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref string NSUXML,
             ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             XmlDocument ret = DistribuirDFeCTe(tpAmb, nomeCert, versao, CNPJ, UF, "<consNSU>" + Campo("NSU", NSU) + "</consNSU>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU);
             XmlElement docZip = ret == null ? null : (XmlElement)ret.GetElementsByTagName("docZip", NSCTe)[0];
@@ -236,6 +252,8 @@ namespace CTe_Util
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref int qtdeDocto,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             XmlDocument ret = DistribuirDFeCTe(tpAmb, nomeCert, versao, CNPJ, UF, "<distNSU>" + Campo("ultNSU", ultNSURecebido) + "</distNSU>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU);
             qtdeDocto = ret == null ? 0 : ret.GetElementsByTagName("docZip", NSCTe).Count;
@@ -250,6 +268,8 @@ namespace CTe_Util
             string nProtCTe, string nProtCE, string dhEvento, ref string nProtocolo, ref string dhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chaveCTe, EmitenteCTe(chaveCTe), "110181", nroCancCE, dhEvento,
                 "<evCancCECTe>" + Campo("descEvento", "Cancelamento do Comprovante de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("nProtCE", nProtCE) + "</evCancCECTe>",
@@ -264,6 +284,8 @@ namespace CTe_Util
             string nProtCTe, string nProtIE, string dhEvento, ref string nProtocolo, ref string dtProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110191", nroSeqCancIECTe, dhEvento,
                 "<evCancIECTe>" + Campo("descEvento", "Cancelamento do Insucesso de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("nProtIE", nProtIE) + "</evCancIECTe>",
@@ -279,6 +301,8 @@ namespace CTe_Util
             int textoAcentuado, int nroCorrecao, string dataCorrecao, ref string nroProtocolo, ref string dhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             if (textoAcentuado == 0)
                 XMLCorrecao = Regex.Replace(XMLCorrecao.Normalize(NormalizationForm.FormD), @"\p{Mn}", "");
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chaveCTe, EmitenteCTe(chaveCTe), "110110", nroCorrecao, dataCorrecao,
@@ -300,6 +324,8 @@ namespace CTe_Util
             double longitude, string hashEntrega, string dhHashTentativaEntrega, string infEntrega, string dhEvento,
             ref string nProtocolo, ref string dtProtocolo, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110190", nroSeqIECTe, dhEvento,
                 "<evIECTe>" + Campo("descEvento", "Insucesso na Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("dhTentativaEntrega", dhTentativaEntrega) + Campo("nTentativa", nroTentativaEntrega) + Campo("tpMotivo", tpMotivo) +
@@ -317,6 +343,8 @@ namespace CTe_Util
             string dhHashEntrega, string infEntrega, string dhEvento, ref string nroProtocoloCE,
             ref string dhProtocoloCE, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110180", nroCECTe, dhEvento,
                 "<evCECTe>" + Campo("descEvento", "Comprovante de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("dhEntrega", dhEntrega) + Campo("nDoc", nDocRecebeu) + Campo("xNome", xNome) + Campo("latitude", latitude) +

@@ -18,12 +18,13 @@ namespace Comum
         private const string NFeVerAplic = "SUBST_NFE_PL009_V4";
 
         /// <summary>
-        /// NF-e recebida em um lote: o XML assinado, o seu protNFe e o NSU (0 quando não autorizada).
+        /// NF-e recebida em um lote: o XML assinado, o seu protNFe, o NSU (0 quando não autorizada) e o
+        /// procEventoNFe do cancelamento registrado (null quando não cancelada).
         /// </summary>
         private class NFeRecebida
         {
             public string Chave, CNPJDest, NFe;
-            public XElement Prot;
+            public XElement Prot, Cancelamento;
             public long NSU;
         }
 
@@ -120,7 +121,8 @@ namespace Comum
 
         /// <summary>
         /// NFeConsultaProtocolo4 (consSitNFe → retConsSitNFe): 100 com o protNFe da NF-e autorizada
-        /// neste processo, 217 quando não consta, 236 quando a chave não tem 44 dígitos.
+        /// neste processo, 101 com o protNFe e o procEventoNFe quando cancelada, 217 quando não consta,
+        /// 236 quando a chave não tem 44 dígitos.
         /// </summary>
         public static string NFeConsultaProtocolo(string msgDados)
         {
@@ -131,9 +133,10 @@ namespace Comum
             XElement ret = NFeRetorno("retConsSitNFe", "4.00", Texto(doc, "tpAmb"));
             ret.Add(!ChaveValida(chave) ? NFeStatus(236, "Rejeição: Chave de Acesso inválida")
                     : nfe == null ? NFeStatus(217, "Rejeição: NF-e não consta na base de dados da SEFAZ")
+                    : nfe.Cancelamento != null ? NFeStatus(101, "Cancelamento de NF-e homologado")
                     : NFeStatus(100, "Autorizado o uso da NF-e"),
                 new XElement(nfeNs + "cUF", new string(chave.Take(2).ToArray())), new XElement(nfeNs + "dhRecbto", DataHora()),
-                new XElement(nfeNs + "chNFe", chave), nfe?.Prot);
+                new XElement(nfeNs + "chNFe", chave), nfe?.Prot, nfe?.Cancelamento);
             return ret.ToString(SaveOptions.DisableFormatting);
         }
 
@@ -213,6 +216,16 @@ namespace Comum
                     NFeCompactar("<nfeProc versao=\"4.00\" xmlns=\"" + nfeNs.NamespaceName + "\">" + n.NFe
                                  + n.Prot.ToString(SaveOptions.DisableFormatting) + "</nfeProc>")))));
             return ret.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
+        /// Guarda o cancelamento registrado (procEventoNFe) com a NF-e da chave, quando autorizada aqui.
+        /// </summary>
+        private static void NFeCancelar(string chave, XElement procEvento)
+        {
+            NFeRecebida nfe = NFeAutorizadas().FirstOrDefault(n => n.Chave == chave);
+            if (nfe != null)
+                nfe.Cancelamento = procEvento;
         }
 
         /// <summary>

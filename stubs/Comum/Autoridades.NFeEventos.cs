@@ -23,6 +23,7 @@ namespace Comum
         /// <summary>
         /// Recepção de eventos da NF-e (envEvento → retEnvEvento): lote 128 e um retEvento por evento,
         /// 135 com protocolo (136 para EPEC, NF-e ainda não autorizada) ou 236 se a chave não tem 44 dígitos.
+        /// O cancelamento (110111) registrado fica com a NF-e, para a consulta do protocolo.
         /// </summary>
         public static string NFeRecepcaoEvento(string msgDados)
         {
@@ -57,7 +58,11 @@ namespace Comum
                     new XElement(ns + "dhRegEvento", DataHora()));
                 if (cStat != "236")
                     infRet.Add(new XElement(ns + "nProt", Protocolo(chave.Substring(0, 2))));
-                ret.Add(new XElement(ns + "retEvento", new XAttribute("versao", "1.00"), infRet));
+                XElement retEvento = new XElement(ns + "retEvento", new XAttribute("versao", "1.00"), infRet);
+                ret.Add(retEvento);
+                if (cStat == "135" && tpEvento == "110111")
+                    NFeCancelar(chave, new XElement(ns + "procEventoNFe", new XAttribute("versao", "1.00"),
+                        XElement.Parse(inf.ParentNode.OuterXml, LoadOptions.PreserveWhitespace), retEvento));
             }
             return ret.ToString(SaveOptions.DisableFormatting);
         }

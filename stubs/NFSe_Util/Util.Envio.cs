@@ -15,6 +15,11 @@ namespace NFSe_Util
             out string protocolo, out string listaMensagemRetorno, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(tpAmbiente, out cStat, out msgResultado))
+            {
+                nrLote = dtRecebimento = protocolo = listaMensagemRetorno = "";
+                return "";
+            }
             string resposta = TrocarComPrefeitura("RecepcionarLoteRps", Autoridades.NFSeRecepcionarLoteRps, cert, versao, ref msgDados,
                 out cStat, out msgResultado, out _, out _, "InfDeclaracaoPrestacaoServico", "InfRps", "LoteRps");
             nrLote = ValorResposta(resposta, "NumeroLote", false);
@@ -30,6 +35,12 @@ namespace NFSe_Util
             out string listaMensagemRetorno, out string listaMensagemRetornoLote, out string soapMsgTx,
             out string soapMsgRx, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tipoAmbiente, out cStat, out msgResultado))
+            {
+                nrLote = dtRecebimento = protocolo = listaNFSe = listaMsgAlertaRetorno = listaMensagemRetorno
+                    = listaMensagemRetornoLote = soapMsgTx = soapMsgRx = "";
+                return "";
+            }
             string resposta = TrocarComPrefeitura("RecepcionarLoteRpsSincrono", Autoridades.NFSeRecepcionarLoteRpsSincrono, cert, versao, ref msgDados,
                 out cStat, out msgResultado, out soapMsgTx, out soapMsgRx, "InfDeclaracaoPrestacaoServico", "InfRps", "LoteRps");
             nrLote = ValorResposta(resposta, "NumeroLote", false);
@@ -51,6 +62,11 @@ namespace NFSe_Util
             out string dtHoraCancelamento, out string listaMensagemRetorno, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(tpAmbiente, out cStat, out msgResultado))
+            {
+                sucesso = dtHoraCancelamento = listaMensagemRetorno = "";
+                return "";
+            }
             msgDados = "<CancelarNfseEnvio xmlns=\"" + Autoridades.NamespaceAbrasf + "\"><Pedido><InfPedidoCancelamento Id=\"C"
                 + SecurityElement.Escape(nrNFSe) + "\"><IdentificacaoNfse>" + Autoridades.ElementoAbrasf("Numero", nrNFSe)
                 + IdentificacaoNFSe("", CNPJPrestador, "", "") + Autoridades.ElementoAbrasf("InscricaoMunicipal", IMPrestador)
@@ -73,6 +89,11 @@ namespace NFSe_Util
             string protocolo, out string listaMensagemRetorno, string proxy, string usuario, string senha,
             string licenca)
         {
+            if (Licenca.Recusar(tpAmbiente, out cStat, out msgResultado))
+            {
+                listaMensagemRetorno = "";
+                return "";
+            }
             if (string.IsNullOrWhiteSpace(xmlEnvio))
                 xmlEnvio = "<ConsultarLoteRpsEnvio xmlns=\"" + Autoridades.NamespaceAbrasf + "\">" + IdentificacaoNFSe("Prestador", CNPJPrestador, "", IMPrestador)
                     + Autoridades.ElementoAbrasf("Protocolo", protocolo) + "</ConsultarLoteRpsEnvio>";
@@ -90,6 +111,11 @@ namespace NFSe_Util
             string nrRPS, string serieRPS, string tpRPS, out string listaMensagemRetorno, string proxy, string usuario,
             string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmbiente, out cStat, out msgResultado))
+            {
+                listaMensagemRetorno = "";
+                return "";
+            }
             if (string.IsNullOrWhiteSpace(xmlEnvio))
                 xmlEnvio = "<ConsultarNfseRpsEnvio xmlns=\"" + Autoridades.NamespaceAbrasf + "\"><IdentificacaoRps>" + Autoridades.ElementoAbrasf("Numero", nrRPS)
                     + Autoridades.ElementoAbrasf("Serie", serieRPS) + Autoridades.ElementoAbrasf("Tipo", tpRPS) + "</IdentificacaoRps>"
@@ -108,6 +134,11 @@ namespace NFSe_Util
             string protocolo, out string nrLote, out string situacao, out string listaMensagemRetorno, string proxy,
             string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmbiente, out cStat, out msgResultado))
+            {
+                nrLote = situacao = listaMensagemRetorno = "";
+                return "";
+            }
             if (string.IsNullOrWhiteSpace(xmlEnvio))
                 xmlEnvio = "<ConsultarSituacaoLoteRpsEnvio xmlns=\"" + Autoridades.NamespaceAbrasf + "\">" + IdentificacaoNFSe("Prestador", CNPJPrestador, "", IMPrestador)
                     + Autoridades.ElementoAbrasf("Protocolo", protocolo) + "</ConsultarSituacaoLoteRpsEnvio>";
@@ -128,6 +159,11 @@ namespace NFSe_Util
             out string listaMensagemRetorno, out string soapMsgTx, out string soapMsgRx, string proxy, string usuario,
             string senha, string licenca)
         {
+            if (Licenca.Recusar(tipoAmbiente, out cStat, out msgResultado))
+            {
+                msgDados = listaNFSe = proximaPag = listaMensagemRetorno = soapMsgTx = soapMsgRx = "";
+                return "";
+            }
             msgDados = "<ConsultarNfseServicoTomadoEnvio xmlns=\"" + Autoridades.NamespaceAbrasf + "\"><Pedido>"
                 + IdentificacaoNFSe("Consulente", CNPJConsulente, CPFConsulente, IMConsulente) + Autoridades.ElementoAbrasf("NumeroNfse", numeroNFSe)
                 + PeriodoNFSe("PeriodoEmissao", dtIniEmissao, dtFimEmissao) + PeriodoNFSe("PeriodoCompetencia", dtIniCompetencia, dtFimCompetencia)
@@ -147,6 +183,11 @@ namespace NFSe_Util
             out string listaMensagemAlertaRetorno, out string listaMensagemRetorno, out string soapMsgTx,
             out string soapMsgRx, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+            {
+                listaNFSe = listaMensagemAlertaRetorno = listaMensagemRetorno = soapMsgTx = soapMsgRx = "";
+                return "";
+            }
             string resposta = TrocarComPrefeitura("GerarNfse", Autoridades.NFSeGerarNfse, certSubject, versao, ref msgDados,
                 out cStat, out msgResultado, out soapMsgTx, out soapMsgRx, "InfDeclaracaoPrestacaoServico", "InfRps");
             listaNFSe = ValorResposta(resposta, "ListaNfse", true);

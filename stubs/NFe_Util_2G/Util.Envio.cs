@@ -30,6 +30,11 @@ namespace NFe_Util_2G
         {
             nroRecibo = "";
             NFAssinada = "";
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xmlText), "tpAmb"), out cStat, out msgResultado))
+            {
+                msgDados = msgRetWS = dhProtocolo = "";
+                return "";
+            }
             string assinado = EnviarLoteNFe(xmlText, cert, versao, "1", out msgDados, out msgRetWS, out cStat, out msgResultado, out XmlDocument ret);
             dhProtocolo = ret == null ? "" : Autoridades.Texto(ret, "dhRecbto");
             XmlNode prot = ret?.SelectSingleNode("//*[local-name()='protNFe']");
@@ -50,6 +55,11 @@ namespace NFe_Util_2G
             out string msgRetWS, out int cStat, out string msgResultado, out string nroRecibo, out string dhRecbto,
             out string NFAssinada, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xmlText), "tpAmb"), out cStat, out msgResultado))
+            {
+                msgDados = msgRetWS = nroRecibo = dhRecbto = NFAssinada = "";
+                return "";
+            }
             NFAssinada = EnviarLoteNFe(xmlText, cert, versao, "0", out msgDados, out msgRetWS, out cStat, out msgResultado, out XmlDocument ret);
             nroRecibo = ret == null ? "" : Autoridades.Texto(ret, "nRec");
             dhRecbto = ret == null ? "" : Autoridades.Texto(ret, "dhRecbto");
@@ -147,7 +157,8 @@ namespace NFe_Util_2G
         }
 
         /// <summary>
-        /// Consulta a situação da NF-e assinada (na sua tpAmb) e, autorizada, retorna o nfeProc com 6201.
+        /// Consulta a situação da NF-e assinada (na sua tpAmb) e, autorizada, retorna o nfeProc com 6201;
+        /// cancelada (101), com 6217 e o procEventoNFe do cancelamento em retCancNFe.
         /// Os códigos até 6000 (sigla sem serviço, certificado, NF-e não localizada) levam o chamador
         /// à próxima sigla.
         /// </summary>
@@ -159,12 +170,15 @@ namespace NFe_Util_2G
             int.TryParse(Autoridades.Texto(doc, "tpAmb"), out int tpAmb);
             string msgDados = "", msgRetWS = "";
             cStat = ConsultaNF2G(sigla, tpAmb, cert, "4.00", ref msgDados, ref msgRetWS, ref msg, chave, proxy, usuario, senha);
-            if (cStat != 100)
+            if (cStat != 100 && cStat != 101)
                 return "";
-            XmlNode prot = Autoridades.Ler(msgRetWS).SelectSingleNode("//*[local-name()='protNFe']");
+            XmlDocument ret = Autoridades.Ler(msgRetWS);
+            XmlNode prot = ret.SelectSingleNode("//*[local-name()='protNFe']");
             protocolo = Autoridades.Texto(prot, "nProt");
-            cStat = 6201;
-            msg = "procNFe gerado: NF-e autorizada, protocolo " + protocolo + ".";
+            if (cStat == 101)
+                retCancNFe = ret.SelectSingleNode("//*[local-name()='procEventoNFe']").OuterXml;
+            msg = "procNFe gerado: NF-e " + (cStat == 100 ? "autorizada" : "cancelada") + ", protocolo " + protocolo + ".";
+            cStat = cStat == 100 ? 6201 : 6217;
             return ProcNFe(xmlText, prot);
         }
 
@@ -176,6 +190,8 @@ namespace NFe_Util_2G
             string serie, string nrIni, string nrFim, string justif, ref string nProtInut, ref string dProtInut,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return "";
             X509Certificate2 certificado = Certificados.Buscar(cert, out msg);
             if (certificado == null)
             {
@@ -204,6 +220,8 @@ namespace NFe_Util_2G
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref string NSUXML,
             ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, cUF, new XElement(nsNFe + "consNSU", new XElement(nsNFe + "NSU", NSU)),
                 ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             if (ret == null)
@@ -222,6 +240,8 @@ namespace NFe_Util_2G
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref int qtdeDocto,
             string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, cUF, new XElement(nsNFe + "distNSU", new XElement(nsNFe + "ultNSU", NSU)),
                 ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             if (ret == null)
@@ -240,6 +260,8 @@ namespace NFe_Util_2G
             ref string msgRetWS, ref int cStat, ref string msg, string CNPJ, string chave, ref string verAplic,
             ref string NSUXML, ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, chave.Length > 1 ? chave.Substring(0, 2) : "",
                 new XElement(nsNFe + "consChNFe", new XElement(nsNFe + "chNFe", chave)), ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             return ret == null ? "" : DocumentoDFe(ret, ref NSUXML, ref schemaXML);
