@@ -117,6 +117,21 @@ namespace Garlerex.Tests
             Assert.Equal("12345", doc.GetElementsByTagName("InscricaoMunicipal")[0].InnerText);
             Assert.Contains("<Reference URI=\"#r1\">", xml);
             Assert.Equal(2, Assinaturas(doc));
+            Assert.Equal(1, doc.GetElementsByTagName("LoteRps").Count);
+            XmlNode rps = doc.GetElementsByTagName("ListaRps")[0].FirstChild;
+            Assert.Equal("Rps/InfDeclaracaoPrestacaoServico", rps.Name + "/" + rps.FirstChild.Name);
+
+            new NFeDLL().ValidarAssinatura(xml, out string msg, out string titular, out string cnpj, out string serie, out string emissor,
+                                           out string inicio, out string fim, out int cStat);
+            Assert.True(cStat == 5600, msg);
+
+            string arquivo = System.IO.Path.Combine(Ambiente.Pasta(), "lote.xml");
+            System.IO.File.WriteAllText(arquivo, xml);
+            new NFSeDLL().EnviaLoteRPSAssinc("3550308", Ambiente.NomeCertificado, 2, "2.03", arquivo, arquivo + ".ret", out cStat, ref msg, "11222333000181",
+                                             out string nrLote, out string dtRecebimento, out string protocolo, out string lista, "", "", "", "");
+            Assert.True(cStat == 5000, msg);
+
+            Assert.Equal("", new GeraLoteRPSV2Json().GerarLoteRPSV2Json("3550308", "CN=NAO EXISTE", "9", json));
         }
     }
 }

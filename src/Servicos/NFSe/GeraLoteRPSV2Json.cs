@@ -19,6 +19,8 @@ namespace Garlerex.Servicos.NFSe
             // The JSON must have a single root property for DeserializeXmlNode to succeed.
             XmlDocument doc = JsonConvert.DeserializeXmlNode(arquivoJSon);
             string XMLRPS = this.NFSe.Assinar(doc.OuterXml, "Rps", "Id", nomeCertificado, out cStat, out msgResultado);
+            if (cStat != 5300)
+                return "";
 
             // The CNPJ is the 14 characters after the 26-character tag sequence; if that tag is
             // absent, IndexOf gives -1 and the offset lands at 25.
@@ -30,14 +32,9 @@ namespace Garlerex.Servicos.NFSe
             if (XMLRPS.IndexOf("</InscricaoMunicipal></Prestador>")> -1 && XMLRPS.IndexOf("</CpfCnpj><InscricaoMunicipal>") > -1)
                 InscMunicipal = XMLRPS.Substring(0, XMLRPS.IndexOf("</InscricaoMunicipal></Prestador>")).Substring(XMLRPS.IndexOf("</CpfCnpj><InscricaoMunicipal>") + 30);
 
-            XMLRPS = "<LoteRps xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaRps>" +
-                         "<Rps xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+XMLRPS+"</Rps>" +
-                          "</ListaRps></LoteRps>";
+            XMLRPS = "<Rps xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+XMLRPS+"</Rps>";
             // Reparsing throws if the wrapped text is not well-formed XML.
             doc.LoadXml(XMLRPS);
-
-            // Statuses from both signing calls are overwritten and never checked.
-            XMLRPS  = this.NFSe.Assinar(XMLRPS, "", "", nomeCertificado, out cStat, out msgResultado);
 
             string XMLENVLOTE = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+
                            "<LoteRps versao=\"2.03\"><NumeroLote>"+lote+"</NumeroLote><CpfCnpj>"+
@@ -46,7 +43,9 @@ namespace Garlerex.Servicos.NFSe
                            "<QuantidadeRps>1</QuantidadeRps><ListaRps>"+
                            XMLRPS+"</ListaRps></LoteRps></EnviarLoteRpsEnvio>";
 
-            
+            XMLENVLOTE = this.NFSe.Assinar(XMLENVLOTE, "", "", nomeCertificado, out cStat, out msgResultado);
+            if (cStat != 5300)
+                return "";
             return XMLENVLOTE;
         }
     }
