@@ -196,10 +196,16 @@ namespace Garlerex.Tests
             Assert.Contains("ConsultarNfseServicoTomadoRequest", param.Element("SoapMsgTx").Value);
             Assert.Contains("ConsultarNfseServicoTomadoResposta", resposta);
 
-            // Na falha de validação o XML volta como veio, sem a mensagem (ConsultaNFSeServicoTomado.cs:18-21).
+            // Nas saídas antecipadas (validação, licença em produção) o XML volta com cStat e a mensagem.
             xml = parametros.Replace("<TipoAmbiente>2<", "<TipoAmbiente>3<");
             Assert.Equal("", nfse.ConsultarNFSeServicoTomado(ref xml));
-            Assert.Equal(parametros.Replace("<TipoAmbiente>2<", "<TipoAmbiente>3<"), xml);
+            Assert.Equal("-1", XElement.Parse(xml).Element("cStat").Value);
+            Assert.StartsWith("NFSeConsultarServicoTomado:", XElement.Parse(xml).Element("MsgResultado").Value);
+
+            xml = parametros.Replace("<TipoAmbiente>2<", "<TipoAmbiente>1<");
+            Assert.Equal("", nfse.ConsultarNFSeServicoTomado(ref xml));
+            Assert.Equal("-99", XElement.Parse(xml).Element("cStat").Value);
+            Assert.StartsWith("NFSeConsultarServicoTomado: Erro ao consultar a licença.", XElement.Parse(xml).Element("MsgResultado").Value);
         }
 
         [Fact]

@@ -16,8 +16,8 @@ namespace Garlerex.Servicos.NFSe
 
         /// <summary>
         /// Returns the web service reply, or an empty string on any validation, certificate or
-        /// licence failure. On those early returns XmlvParams is left as passed in, so cStat and
-        /// MsgResultado set here never reach the caller through it.
+        /// licence failure. XmlvParams is rewritten on every exit, so the caller also sees cStat
+        /// and MsgResultado for those failures.
         /// </summary>
         internal string ConsultarNFSeServicoTomado(ref string XmlvParams)
         {
@@ -73,6 +73,7 @@ namespace Garlerex.Servicos.NFSe
                 Params.cStat = nfse.PegaNomeCertificado(ref Params.NomeCertificado, out Params.MsgResultado);
                 if (Params.cStat > 5402)
                 {
+                    XmlvParams = ConverteToXML(Params);
                     return "";
                 }
             }
@@ -82,6 +83,7 @@ namespace Garlerex.Servicos.NFSe
             {
                 // The validator returns true on failure, so -1 marks a rejected parameter set.
                 Params.cStat = -1;
+                XmlvParams = ConverteToXML(Params);
                 return "";
             }
 
@@ -90,6 +92,7 @@ namespace Garlerex.Servicos.NFSe
                                                                                                                                            || (Params.CNPJCPFConsulente == "07728545000168"), Params.CNPJCPFConsulente))
             {
                 Params.MsgResultado = "NFSeConsultarServicoTomado: " + Params.MsgResultado;
+                XmlvParams = ConverteToXML(Params);
                 return "";
             }
 
