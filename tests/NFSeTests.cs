@@ -218,9 +218,11 @@ namespace Garlerex.Tests
             Assert.StartsWith("ConsultarNFSeRecebidasSP:  Erro ao consultar a licença.", msg);
             Assert.True(DateTime.Now - inicio < TimeSpan.FromSeconds(30));
 
-            // A data é convertida antes de qualquer conferência: vazia, lança FormatException.
-            Assert.Throws<FormatException>(() => nfse.ConsultarNFSeRecebidasSP("1", Ambiente.CNPJ, Ambiente.CNPJ, "", "", "31/03/2024", 1, "", out cStat,
+            // Data vazia não lança: termina com mensagem e cStat.
+            Assert.False(nfse.ConsultarNFSeRecebidasSP("1", Ambiente.CNPJ, Ambiente.CNPJ, "", "", "31/03/2024", 1, "", out cStat,
                 out nfes, out alertas, out erros, out msg));
+            Assert.Equal(-99, cStat);
+            Assert.StartsWith("ConsultarNFSeRecebidasSP: ", msg);
         }
 
         [Fact]

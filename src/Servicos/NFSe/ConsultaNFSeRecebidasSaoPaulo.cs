@@ -45,12 +45,18 @@ namespace Garlerex.Servicos.NFSe
             dtInicio = dtInicio.Trim();
             // Convert.ToDateTime uses the current culture and throws on text it cannot parse, so
             // bad dates raise instead of returning false. Example: a parsed date of 5 March 2024
-            // becomes "2024-03-05".
-            DateTime dIni = System.Convert.ToDateTime(dtInicio);
-            dtInicio = String.Format("{0:yyyy-MM-dd}", dIni);
+            // becomes "2024-03-05". An empty date is left for the checks below.
+            if (dtInicio != "")
+            {
+                DateTime dIni = System.Convert.ToDateTime(dtInicio);
+                dtInicio = String.Format("{0:yyyy-MM-dd}", dIni);
+            }
             dtFim = dtFim.Trim();
-            DateTime dfim = System.Convert.ToDateTime(dtFim);
-            dtFim = String.Format("{0:yyyy-MM-dd}", dfim);
+            if (dtFim != "")
+            {
+                DateTime dfim = System.Convert.ToDateTime(dtFim);
+                dtFim = String.Format("{0:yyyy-MM-dd}", dfim);
+            }
             licenca = licenca.Trim();
             //=================================================================
             // INICIO DO TRATAMENTO DO CERTIFICADO.
@@ -84,7 +90,6 @@ namespace Garlerex.Servicos.NFSe
                 pagina = 1;
             }
 
-            // The empty-date checks run after the format step, so they never see an empty date.
             if (ValidarConsultarNFSeRecebidasSP(ref retMsgResultado, versaoXml, cnpjCpfRemetente, cnpjCpfTomadorEmissor, dtInicio, dtFim, "ConsultarNFSeRecebidasSP: "))
             {
                 return false;
