@@ -19,7 +19,7 @@ namespace Garlerex.br.gov.sp.prefeitura.nfe
         }
 
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.prefeitura.sp.gov.br/nfe/ws/consultaNFeRecebidas", RequestNamespace="http://www.prefeitura.sp.gov.br/nfe", ResponseNamespace="http://www.prefeitura.sp.gov.br/nfe", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.prefeitura.sp.gov.br/nfe/ws/consultaNFeRecebidas", RequestElementName="ConsultaNFeRecebidasRequest", RequestNamespace="http://www.prefeitura.sp.gov.br/nfe", ResponseElementName="ConsultaNFeRecebidasResponse", ResponseNamespace="http://www.prefeitura.sp.gov.br/nfe", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         [return: System.Xml.Serialization.XmlElementAttribute("RetornoXML")]
         public string ConsultaNFeRecebidas(int VersaoSchema, string MensagemXML)
         {
