@@ -94,12 +94,16 @@ namespace Garlerex.Tests
         [Fact]
         public void GerarLoteRPSDSFMontaEAssinaOLote()
         {
-            Assert.True(new NFSeDLL().GerarLoteRPSDSF("6291", "", Texto, out string xml, "3", "11222333000181", "EMPRESA TESTE",
+            string texto = "NumeroRPS=1|DataEmissaoRPS=2024-01-10|Itens/Item/ValorTotal=800.00|Deducoes/Deducao/ValorDeduzir=30.50\n" +
+                           "NumeroRPS=2|DataEmissaoRPS=2024-01-12|Itens/Item/ValorTotal=1200.00\n";
+            Assert.True(new NFSeDLL().GerarLoteRPSDSF("6291", "", texto, out string xml, "3", "11222333000181", "EMPRESA TESTE",
                                                       out int cStat, out string msg, out string erros, ""));
             XmlDocument doc = Ler(xml);
             Assert.Equal("ReqEnvioLoteRPS", doc.DocumentElement.LocalName);
             Assert.Equal("6291", doc.GetElementsByTagName("CodCidade")[0].InnerText);
             Assert.Equal("2", doc.GetElementsByTagName("QtdRPS")[0].InnerText);
+            Assert.Equal("2000.00", doc.GetElementsByTagName("ValorTotalServicos")[0].InnerText);
+            Assert.Equal("30.50", doc.GetElementsByTagName("ValorTotalDeducoes")[0].InnerText);
             Assert.Contains("<Reference URI=\"#lote3\">", xml);
         }
 

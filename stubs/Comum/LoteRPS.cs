@@ -87,9 +87,10 @@ namespace Comum
 
         /// <summary>
         /// Parte comum dos cabeçalhos de São Paulo e DSF: transação, período das datas de
-        /// emissão, quantidade de RPS e totais dos campos ValorServicos e ValorDeducoes.
+        /// emissão, quantidade de RPS e totais dos campos de serviços e deduções informados
+        /// (São Paulo: ValorServicos e ValorDeducoes; DSF: ValorTotal dos itens e ValorDeduzir das deduções).
         /// </summary>
-        public static void Cabecalho(XmlElement cabecalho, List<List<string[]>> lista, string campoData)
+        public static void Cabecalho(XmlElement cabecalho, List<List<string[]>> lista, string campoData, string campoServicos, string campoDeducoes)
         {
             List<string> datas = lista.Select(p => Valor(p, campoData)).Where(d => d != "")
                                       .Select(d => d.Length > 10 ? d.Substring(0, 10) : d).OrderBy(d => d).ToList();
@@ -97,13 +98,14 @@ namespace Comum
             Filho(cabecalho, "dtInicio", "", datas.FirstOrDefault() ?? "");
             Filho(cabecalho, "dtFim", "", datas.LastOrDefault() ?? "");
             Filho(cabecalho, "QtdRPS", "", lista.Count.ToString());
-            Filho(cabecalho, "ValorTotalServicos", "", Soma(lista, "ValorServicos"));
-            Filho(cabecalho, "ValorTotalDeducoes", "", Soma(lista, "ValorDeducoes"));
+            Filho(cabecalho, "ValorTotalServicos", "", Soma(lista, campoServicos));
+            Filho(cabecalho, "ValorTotalDeducoes", "", Soma(lista, campoDeducoes));
         }
 
         private static string Soma(List<List<string[]>> lista, string campo)
         {
-            return lista.Sum(p => decimal.TryParse(Valor(p, campo), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? v : 0)
+            return lista.SelectMany(p => p).Where(p => p[0] == campo)
+                        .Sum(p => decimal.TryParse(p[1], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? v : 0)
                         .ToString("0.00", CultureInfo.InvariantCulture);
         }
     }

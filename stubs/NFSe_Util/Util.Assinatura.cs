@@ -108,7 +108,7 @@ namespace NFSe_Util
                 XmlElement cabecalho = LoteRPS.Filho(raiz, "Cabecalho", "");
                 cabecalho.SetAttribute("Versao", "1");
                 LoteRPS.Filho(LoteRPS.Filho(cabecalho, "CPFCNPJRemetente", ""), "CNPJ", "", CNPJPrestador);
-                LoteRPS.Cabecalho(cabecalho, lista, "DataEmissao");
+                LoteRPS.Cabecalho(cabecalho, lista, "DataEmissao", "ValorServicos", "ValorDeducoes");
                 foreach (List<string[]> pares in lista)
                     LoteRPS.Campos(LoteRPS.Filho(raiz, "RPS", ""), pares);
                 return AssinaturaXml.Assinar(doc.OuterXml, "", "", certificado);
@@ -130,7 +130,7 @@ namespace NFSe_Util
                 LoteRPS.Filho(cabecalho, "CodCidade", "", cdMunicipio);
                 LoteRPS.Filho(cabecalho, "CPFCNPJRemetente", "", CNPJRemetente);
                 LoteRPS.Filho(cabecalho, "RazaoSocialRemetente", "", razaoSocialPrestador);
-                LoteRPS.Cabecalho(cabecalho, lista, "DataEmissaoRPS");
+                LoteRPS.Cabecalho(cabecalho, lista, "DataEmissaoRPS", "Itens/Item/ValorTotal", "Deducoes/Deducao/ValorDeduzir");
                 LoteRPS.Filho(cabecalho, "Versao", "", "1");
                 LoteRPS.Filho(cabecalho, "MetodoEnvio", "", "WS");
                 XmlElement lote = LoteRPS.Filho(raiz, "Lote", "");
