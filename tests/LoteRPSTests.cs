@@ -94,12 +94,16 @@ namespace Garlerex.Tests
         [Fact]
         public void GerarLoteRPSDSFMontaEAssinaOLote()
         {
-            Assert.True(new NFSeDLL().GerarLoteRPSDSF("6291", "", Texto, out string xml, "3", "11222333000181", "EMPRESA TESTE",
+            string texto = "NumeroRPS=1|DataEmissaoRPS=2024-01-10|Itens/Item/ValorTotal=800.00|Deducoes/Deducao/ValorDeduzir=30.50\n" +
+                           "NumeroRPS=2|DataEmissaoRPS=2024-01-12|Itens/Item/ValorTotal=1200.00\n";
+            Assert.True(new NFSeDLL().GerarLoteRPSDSF("6291", "", texto, out string xml, "3", "11222333000181", "EMPRESA TESTE",
                                                       out int cStat, out string msg, out string erros, ""));
             XmlDocument doc = Ler(xml);
             Assert.Equal("ReqEnvioLoteRPS", doc.DocumentElement.LocalName);
             Assert.Equal("6291", doc.GetElementsByTagName("CodCidade")[0].InnerText);
             Assert.Equal("2", doc.GetElementsByTagName("QtdRPS")[0].InnerText);
+            Assert.Equal("2000.00", doc.GetElementsByTagName("ValorTotalServicos")[0].InnerText);
+            Assert.Equal("30.50", doc.GetElementsByTagName("ValorTotalDeducoes")[0].InnerText);
             Assert.Contains("<Reference URI=\"#lote3\">", xml);
         }
 
@@ -117,6 +121,21 @@ namespace Garlerex.Tests
             Assert.Equal("12345", doc.GetElementsByTagName("InscricaoMunicipal")[0].InnerText);
             Assert.Contains("<Reference URI=\"#r1\">", xml);
             Assert.Equal(2, Assinaturas(doc));
+            Assert.Equal(1, doc.GetElementsByTagName("LoteRps").Count);
+            XmlNode rps = doc.GetElementsByTagName("ListaRps")[0].FirstChild;
+            Assert.Equal("Rps/InfDeclaracaoPrestacaoServico", rps.Name + "/" + rps.FirstChild.Name);
+
+            new NFeDLL().ValidarAssinatura(xml, out string msg, out string titular, out string cnpj, out string serie, out string emissor,
+                                           out string inicio, out string fim, out int cStat);
+            Assert.True(cStat == 5600, msg);
+
+            string arquivo = System.IO.Path.Combine(Ambiente.Pasta(), "lote.xml");
+            System.IO.File.WriteAllText(arquivo, xml);
+            new NFSeDLL().EnviaLoteRPSAssinc("3550308", Ambiente.NomeCertificado, 2, "2.03", arquivo, arquivo + ".ret", out cStat, ref msg, "11222333000181",
+                                             out string nrLote, out string dtRecebimento, out string protocolo, out string lista, "", "", "", "");
+            Assert.True(cStat == 5000, msg);
+
+            Assert.Equal("", new GeraLoteRPSV2Json().GerarLoteRPSV2Json("3550308", "CN=NAO EXISTE", "9", json));
         }
     }
 }
