@@ -2,7 +2,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -239,9 +238,7 @@ namespace CTe_Util
             XmlElement docZip = ret == null ? null : (XmlElement)ret.GetElementsByTagName("docZip", NSCTe)[0];
             if (docZip != null)
             {
-                using (GZipStream zip = new GZipStream(new MemoryStream(Convert.FromBase64String(docZip.InnerText)), CompressionMode.Decompress))
-                using (StreamReader leitor = new StreamReader(zip, Encoding.UTF8))
-                    NSUXML = leitor.ReadToEnd();
+                NSUXML = Autoridades.Descompactar(docZip.InnerText);
                 schemaXML = docZip.GetAttribute("schema");
             }
             return msgRetWS;

@@ -3,8 +3,6 @@
 // distribution): each endpoint answers from the request's content, in process.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Security;
 using System.Text;
 using System.Xml;
@@ -198,7 +196,7 @@ namespace Comum
                         ultimo = i + 1;
                         qtde++;
                         lote.Append("<docZip NSU=\"" + ultimo.ToString("000000000000000") + "\" schema=\"" + cteDistribuidos[i].Key + "\">" +
-                                    CTeZip(cteDistribuidos[i].Value) + "</docZip>");
+                                    Compactar(cteDistribuidos[i].Value) + "</docZip>");
                     }
                 }
             }
@@ -301,20 +299,6 @@ namespace Comum
         private static string CTeCampo(string tag, string valor)
         {
             return "<" + tag + ">" + SecurityElement.Escape(valor) + "</" + tag + ">";
-        }
-
-        /// <summary>Compacta (GZip) e codifica em Base64, como o docZip.</summary>
-        private static string CTeZip(string xml)
-        {
-            using (MemoryStream saida = new MemoryStream())
-            {
-                using (GZipStream zip = new GZipStream(saida, CompressionMode.Compress))
-                {
-                    byte[] bytes = Encoding.UTF8.GetBytes(xml);
-                    zip.Write(bytes, 0, bytes.Length);
-                }
-                return Convert.ToBase64String(saida.ToArray());
-            }
         }
     }
 }

@@ -3,10 +3,7 @@
 // (msgDados) from its content, in that service's reply layout. No network is used.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -213,7 +210,7 @@ namespace Comum
             if (docs.Count > 0)
                 ret.Add(new XElement(nfeNs + "loteDistDFeInt", docs.Select(n => new XElement(nfeNs + "docZip",
                     new XAttribute("NSU", n.NSU.ToString("D15")), new XAttribute("schema", "procNFe_v4.00.xsd"),
-                    NFeCompactar("<nfeProc versao=\"4.00\" xmlns=\"" + nfeNs.NamespaceName + "\">" + n.NFe
+                    Compactar("<nfeProc versao=\"4.00\" xmlns=\"" + nfeNs.NamespaceName + "\">" + n.NFe
                                  + n.Prot.ToString(SaveOptions.DisableFormatting) + "</nfeProc>")))));
             return ret.ToString(SaveOptions.DisableFormatting);
         }
@@ -246,22 +243,6 @@ namespace Comum
         private static XElement[] NFeStatus(int cStat, string xMotivo)
         {
             return new[] { new XElement(nfeNs + "cStat", cStat), new XElement(nfeNs + "xMotivo", xMotivo) };
-        }
-
-        /// <summary>
-        /// GZip em Base64, como o conteúdo de docZip.
-        /// </summary>
-        private static string NFeCompactar(string xml)
-        {
-            using (MemoryStream memoria = new MemoryStream())
-            {
-                using (GZipStream gzip = new GZipStream(memoria, CompressionMode.Compress))
-                {
-                    byte[] bytes = Encoding.UTF8.GetBytes(xml);
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
-                return Convert.ToBase64String(memoria.ToArray());
-            }
         }
     }
 }

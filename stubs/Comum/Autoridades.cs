@@ -3,7 +3,10 @@
 // (msgDados) to one of its endpoints, and it answers in process, from the request's content,
 // with the reply layout of that service. No network is used.
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Xml;
 
@@ -52,6 +55,32 @@ namespace Comum
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(msgDados);
             return doc;
+        }
+
+        /// <summary>
+        /// GZip em Base64, como o conteúdo de docZip.
+        /// </summary>
+        public static string Compactar(string xml)
+        {
+            using (MemoryStream memoria = new MemoryStream())
+            {
+                using (GZipStream gzip = new GZipStream(memoria, CompressionMode.Compress))
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(xml);
+                    gzip.Write(bytes, 0, bytes.Length);
+                }
+                return Convert.ToBase64String(memoria.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// O XML de um docZip (GZip em Base64).
+        /// </summary>
+        public static string Descompactar(string docZip)
+        {
+            using (GZipStream gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(docZip)), CompressionMode.Decompress))
+            using (StreamReader leitor = new StreamReader(gzip, Encoding.UTF8))
+                return leitor.ReadToEnd();
         }
 
         /// <summary>

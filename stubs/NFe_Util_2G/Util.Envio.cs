@@ -1,10 +1,7 @@
 // Stand-in for the outside library NFe_Util_2G (not served by any registry): written from its callers.
 using System;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using Comum;
@@ -295,9 +292,7 @@ namespace NFe_Util_2G
                 return "";
             NSUXML = docZip.GetAttribute("NSU");
             schemaXML = docZip.GetAttribute("schema");
-            using (GZipStream gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(docZip.InnerText)), CompressionMode.Decompress))
-            using (StreamReader leitor = new StreamReader(gzip, Encoding.UTF8))
-                return leitor.ReadToEnd();
+            return Autoridades.Descompactar(docZip.InnerText);
         }
 
         /// <summary>
