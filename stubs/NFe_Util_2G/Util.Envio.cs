@@ -27,11 +27,6 @@ namespace NFe_Util_2G
         {
             nroRecibo = "";
             NFAssinada = "";
-            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xmlText), "tpAmb"), out cStat, out msgResultado))
-            {
-                msgDados = msgRetWS = dhProtocolo = "";
-                return "";
-            }
             string assinado = EnviarLoteNFe(xmlText, cert, versao, "1", out msgDados, out msgRetWS, out cStat, out msgResultado, out XmlDocument ret);
             dhProtocolo = ret == null ? "" : Autoridades.Texto(ret, "dhRecbto");
             XmlNode prot = ret?.SelectSingleNode("//*[local-name()='protNFe']");
@@ -52,11 +47,6 @@ namespace NFe_Util_2G
             out string msgRetWS, out int cStat, out string msgResultado, out string nroRecibo, out string dhRecbto,
             out string NFAssinada, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xmlText), "tpAmb"), out cStat, out msgResultado))
-            {
-                msgDados = msgRetWS = nroRecibo = dhRecbto = NFAssinada = "";
-                return "";
-            }
             NFAssinada = EnviarLoteNFe(xmlText, cert, versao, "0", out msgDados, out msgRetWS, out cStat, out msgResultado, out XmlDocument ret);
             nroRecibo = ret == null ? "" : Autoridades.Texto(ret, "nRec");
             dhRecbto = ret == null ? "" : Autoridades.Texto(ret, "dhRecbto");
@@ -65,7 +55,8 @@ namespace NFe_Util_2G
 
         /// <summary>
         /// Assina o infNFe de cada NF-e do XML (quando ainda não assinado), manda o lote (enviNFe) e
-        /// devolve o XML assinado; sem certificado devolve "" com 5403 e a resposta fica null.
+        /// devolve o XML assinado; sem certificado devolve "" com 5403, e fora da homologação "" com a
+        /// recusa da licença (-99); nesses casos a resposta fica null.
         /// </summary>
         private static string EnviarLoteNFe(string xmlText, string cert, string versao, string indSinc, out string msgDados,
             out string msgRetWS, out int cStat, out string msg, out XmlDocument ret)
@@ -82,6 +73,8 @@ namespace NFe_Util_2G
             string assinado = xmlText.Contains("<Signature") ? xmlText : AssinaturaXml.Assinar(xmlText, "infNFe", "Id", certificado);
             XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
             doc.LoadXml(assinado);
+            if (Licenca.Recusar(Autoridades.Texto(doc, "tpAmb"), out cStat, out msg))
+                return "";
             msgDados = "<enviNFe versao=\"" + versao + "\" xmlns=\"" + nsNFe.NamespaceName + "\"><idLote>" + DateTime.Now.ToString("yyMMddHHmmssfff")
                 + "</idLote><indSinc>" + indSinc + "</indSinc>"
                 + string.Concat(doc.GetElementsByTagName("NFe", nsNFe.NamespaceName).Cast<XmlElement>().Select(n => n.OuterXml)) + "</enviNFe>";
