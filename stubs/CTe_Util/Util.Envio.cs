@@ -31,8 +31,6 @@ namespace CTe_Util
             ref string nrReciboEnvio, ref string retDhProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cdRetorno, out msgResultado))
-                return "";
             if (siglaWS.StartsWith("SVC"))
             {
                 cdRetorno = 3;
@@ -70,8 +68,6 @@ namespace CTe_Util
             ref string retNumProtocolo, ref string retDataProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cStat, out msgResultado))
-                return "";
             string proc = AutorizarDocumentoCTe(Autoridades.CTeRecepcaoOS, nomeCert, xml, ref msgDados, ref msgRetWS,
                                                 ref cStat, ref msgResultado, ref retNumProtocolo, ref retDataProtocolo);
             retXMLAssinado = msgDados;
@@ -86,8 +82,6 @@ namespace CTe_Util
             ref string retNProtocolo, ref string retDProtocolo, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cStat, out msgResultado))
-                return "";
             string proc = AutorizarDocumentoCTe(Autoridades.CTeRecepcaoGTVe, nomeCert, xml, ref msgDados, ref msgRetWS,
                                                 ref cStat, ref msgResultado, ref retNProtocolo, ref retDProtocolo);
             retGTVeAssinadoXML = msgDados;
@@ -415,11 +409,13 @@ namespace CTe_Util
         /// <summary>
         /// Assina o documento (infCte) quando ainda não tem assinatura, envia-o à recepção síncrona
         /// e lê o protCTe. Retorna o documento com o protocolo (cteProc, cteOSProc ou GTVeProc)
-        /// quando autorizado (100), senão "".
+        /// quando autorizado (100), senão ""; fora da homologação, a recusa da licença (-99).
         /// </summary>
         private string AutorizarDocumentoCTe(Func<string, string> servico, string nomeCert, string xml, ref string msgDados,
             ref string msgRetWS, ref int cStat, ref string msgResultado, ref string nProt, ref string dhProt)
         {
+            if (Licenca.Recusar(Autoridades.Texto(Autoridades.Ler(xml), "tpAmb"), out cStat, out msgResultado))
+                return "";
             XmlDocument ret = TrocarComServico(servico, nomeCert, xml, xml.Contains("<Signature") ? "" : "infCte",
                                                ref msgDados, ref msgRetWS, ref cStat, ref msgResultado);
             if (ret == null || cStat != 100)
