@@ -96,8 +96,6 @@ namespace CTe_Util
             string arquivoXMLInfGTV, string dhEvento, ref string nProt, ref string dProt, string proxy, string usuario,
             string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             if (!File.Exists(arquivoXMLInfGTV))
             {
                 cStat = -3;
@@ -118,8 +116,6 @@ namespace CTe_Util
             string CNPJTomador, string xObs, string dhEvento, ref string nProtocolo, ref string retDhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(ambiente, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(ambiente, nomeCert, versao, chaveCTe, CNPJTomador, "610110", 1, dhEvento,
                 "<evPrestDesacordo>" + Campo("descEvento", "Prestacao do Servico em Desacordo") + Campo("indDesacordoOper", 1) +
                 Campo("xObs", xObs) + "</evPrestDesacordo>",
@@ -199,8 +195,6 @@ namespace CTe_Util
             string justificativa, string dhEvento, ref string nProtCanc, ref string dhProtCanc, string proxy,
             string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versaoXML, chaveCTe, EmitenteCTe(chaveCTe), "110111", 1, dhEvento,
                 "<evCancCTe>" + Campo("descEvento", "Cancelamento") + Campo("nProt", nProtAut) + Campo("xJust", justificativa) + "</evCancCTe>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref nProtCanc, ref dhProtCanc);
@@ -225,8 +219,6 @@ namespace CTe_Util
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref string NSUXML,
             ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             XmlDocument ret = DistribuirDFeCTe(tpAmb, nomeCert, versao, CNPJ, UF, "<consNSU>" + Campo("NSU", NSU) + "</consNSU>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU);
             XmlElement docZip = ret == null ? null : (XmlElement)ret.GetElementsByTagName("docZip", NSCTe)[0];
@@ -243,8 +235,6 @@ namespace CTe_Util
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref int qtdeDocto,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             XmlDocument ret = DistribuirDFeCTe(tpAmb, nomeCert, versao, CNPJ, UF, "<distNSU>" + Campo("ultNSU", ultNSURecebido) + "</distNSU>",
                 ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU);
             qtdeDocto = ret == null ? 0 : ret.GetElementsByTagName("docZip", NSCTe).Count;
@@ -259,8 +249,6 @@ namespace CTe_Util
             string nProtCTe, string nProtCE, string dhEvento, ref string nProtocolo, ref string dhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chaveCTe, EmitenteCTe(chaveCTe), "110181", nroCancCE, dhEvento,
                 "<evCancCECTe>" + Campo("descEvento", "Cancelamento do Comprovante de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("nProtCE", nProtCE) + "</evCancCECTe>",
@@ -275,8 +263,6 @@ namespace CTe_Util
             string nProtCTe, string nProtIE, string dhEvento, ref string nProtocolo, ref string dtProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110191", nroSeqCancIECTe, dhEvento,
                 "<evCancIECTe>" + Campo("descEvento", "Cancelamento do Insucesso de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("nProtIE", nProtIE) + "</evCancIECTe>",
@@ -292,8 +278,6 @@ namespace CTe_Util
             int textoAcentuado, int nroCorrecao, string dataCorrecao, ref string nroProtocolo, ref string dhProtocolo,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             if (textoAcentuado == 0)
                 XMLCorrecao = Regex.Replace(XMLCorrecao.Normalize(NormalizationForm.FormD), @"\p{Mn}", "");
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chaveCTe, EmitenteCTe(chaveCTe), "110110", nroCorrecao, dataCorrecao,
@@ -315,8 +299,6 @@ namespace CTe_Util
             double longitude, string hashEntrega, string dhHashTentativaEntrega, string infEntrega, string dhEvento,
             ref string nProtocolo, ref string dtProtocolo, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110190", nroSeqIECTe, dhEvento,
                 "<evIECTe>" + Campo("descEvento", "Insucesso na Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("dhTentativaEntrega", dhTentativaEntrega) + Campo("nTentativa", nroTentativaEntrega) + Campo("tpMotivo", tpMotivo) +
@@ -334,8 +316,6 @@ namespace CTe_Util
             string dhHashEntrega, string infEntrega, string dhEvento, ref string nroProtocoloCE,
             ref string dhProtocoloCE, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
-                return "";
             return EnviarEventoCTe(tpAmb, nomeCert, versao, chCTe, EmitenteCTe(chCTe), "110180", nroCECTe, dhEvento,
                 "<evCECTe>" + Campo("descEvento", "Comprovante de Entrega do CT-e") + Campo("nProt", nProtCTe) +
                 Campo("dhEntrega", dhEntrega) + Campo("nDoc", nDocRecebeu) + Campo("xNome", xNome) + Campo("latitude", latitude) +
@@ -429,12 +409,14 @@ namespace CTe_Util
         /// <summary>
         /// Monta o eventoCTe (Id "ID" + tpEvento + chave + nSeqEvento com 3 dígitos), assina
         /// infEvento, envia-o ao serviço de eventos e lê protocolo e data. Retorna o procEventoCTe
-        /// quando registrado (135), senão a resposta do serviço.
+        /// quando registrado (135), senão a resposta do serviço; fora da homologação, "" com -99 (licença).
         /// </summary>
         private string EnviarEventoCTe(int tpAmb, string nomeCert, string versao, string chave, string cnpj, string tpEvento,
             int nSeq, string dhEvento, string detalhe, ref string msgDados, ref string msgRetWS, ref int cStat,
             ref string msgResultado, ref string nProt, ref string dhProt)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return "";
             string evento = "<eventoCTe versao=\"" + versao + "\" xmlns=\"" + NSCTe + "\"><infEvento Id=\"ID" + tpEvento +
                             SecurityElement.Escape(chave) + nSeq.ToString("000") + "\">" +
                             Campo("cOrgao", chave.Length >= 2 ? chave.Substring(0, 2) : "") + Campo("tpAmb", tpAmb) + Campo("CNPJ", cnpj) +
@@ -451,12 +433,15 @@ namespace CTe_Util
         }
 
         /// <summary>
-        /// Pedido de distribuição (distDFeInt) com o grupo distNSU ou consNSU, e as saídas comuns.
+        /// Pedido de distribuição (distDFeInt) com o grupo distNSU ou consNSU, e as saídas comuns; null
+        /// com -99 fora da homologação (licença não confirmada).
         /// </summary>
         private XmlDocument DistribuirDFeCTe(int tpAmb, string nomeCert, string versao, string CNPJ, string UF, string grupo,
             ref string msgDados, ref string msgRetWS, ref int cStat, ref string msgResultado, ref string verAplic,
             ref string dhResp, ref string ultNSU, ref string maxNSU)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msgResultado))
+                return null;
             string pedido = "<distDFeInt versao=\"" + versao + "\" xmlns=\"" + NSCTe + "\">" + Campo("tpAmb", tpAmb) +
                             Campo("cUFAutor", CodigoUFCTe(UF)) + Campo(CNPJ.Length == 11 ? "CPF" : "CNPJ", CNPJ) + grupo + "</distDFeInt>";
             XmlDocument ret = TrocarComServico(Autoridades.CTeDistribuicaoDFe, nomeCert, pedido, "", ref msgDados, ref msgRetWS,

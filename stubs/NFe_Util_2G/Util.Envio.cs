@@ -210,8 +210,6 @@ namespace NFe_Util_2G
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref string NSUXML,
             ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, cUF, new XElement(nsNFe + "consNSU", new XElement(nsNFe + "NSU", NSU)),
                 ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             if (ret == null)
@@ -230,8 +228,6 @@ namespace NFe_Util_2G
             ref string verAplic, ref string dhResp, ref string ultNSU, ref string maxNSU, ref int qtdeDocto,
             string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, cUF, new XElement(nsNFe + "distNSU", new XElement(nsNFe + "ultNSU", NSU)),
                 ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             if (ret == null)
@@ -250,19 +246,20 @@ namespace NFe_Util_2G
             ref string msgRetWS, ref int cStat, ref string msg, string CNPJ, string chave, ref string verAplic,
             ref string NSUXML, ref string schemaXML, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             XmlDocument ret = DistDFe(tpAmb, cert, versao, CNPJ, chave.Length > 1 ? chave.Substring(0, 2) : "",
                 new XElement(nsNFe + "consChNFe", new XElement(nsNFe + "chNFe", chave)), ref msgDados, ref msgRetWS, out cStat, ref msg, ref verAplic);
             return ret == null ? "" : DocumentoDFe(ret, ref NSUXML, ref schemaXML);
         }
 
         /// <summary>
-        /// Manda o distDFeInt do interessado (CNPJ, ou CPF com 11 dígitos); null com 5403 sem certificado.
+        /// Manda o distDFeInt do interessado (CNPJ, ou CPF com 11 dígitos); null com 5403 sem certificado
+        /// e com -99 fora da homologação (licença não confirmada).
         /// </summary>
         private static XmlDocument DistDFe(int tpAmb, string cert, string versao, string CNPJ, string cUF, XElement consulta,
             ref string msgDados, ref string msgRetWS, out int cStat, ref string msg, ref string verAplic)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return null;
             if (Certificados.Buscar(cert, out msg) == null)
             {
                 cStat = 5403;

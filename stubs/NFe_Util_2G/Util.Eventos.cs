@@ -31,11 +31,14 @@ namespace NFe_Util_2G
         /// infEvento, envia ao serviço de eventos e lê o retEvento para cStat, msg, protocolo e data.
         /// Retorna o procEventoNFe (evento + retEvento) quando registrado (135/136), senão "".
         /// Sem documento do autor, usa o CNPJ/CPF do certificado; sem dhEvento, a hora atual.
+        /// Fora da homologação, a licença não se confirma: "" com -99, sem nada enviar.
         /// </summary>
         private string EventoNFe(string cert, int tpAmb, string cOrgao, string documento, string chave, string dhEvento,
             string tpEvento, int nSeq, string detEvento, ref string msgDados, ref string msgRetWS, ref int cStat,
             ref string msg, ref string nProt, ref string dhProt)
         {
+            if (Licenca.Recusar(tpAmb, out cStat, out msg))
+                return "";
             X509Certificate2 certificado = Certificados.Buscar(cert, out msg);
             if (certificado == null)
             {
@@ -77,8 +80,6 @@ namespace NFe_Util_2G
             string dhEvento, ref string nProtCanc, ref string dProtCanc, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Cancelamento") + TagEvento("nProt", nProt) + TagEvento("xJust", justif);
             return EventoNFe(cert, tpAmb, chave.Substring(0, 2), "", chave, dhEvento, "110111", 1, det,
                 ref msgDados, ref msgRetWS, ref cStat, ref msg, ref nProtCanc, ref dProtCanc);
@@ -89,8 +90,6 @@ namespace NFe_Util_2G
             int nSeq, string dataCorrecao, ref string nroProt, ref string dhProt, string proxy, string usuario,
             string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Carta de Correcao") + TagEvento("xCorrecao", texto) + TagEvento("xCondUso", CondicaoUsoCCe);
             return EventoNFe(cert, tpAmb, chave.Substring(0, 2), "", chave, dataCorrecao, "110110", nSeq, det,
                 ref msgDados, ref msgRetWS, ref cStat, ref msg, ref nroProt, ref dhProt);
@@ -104,8 +103,6 @@ namespace NFe_Util_2G
             ref string dhProt, ref string listaChavesPendentes, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             XmlDocument nfe = Autoridades.Ler(xmlText);
             Func<string, string, string> campo = (pai, tag) =>
             {
@@ -133,8 +130,6 @@ namespace NFe_Util_2G
             int tpEvento, string justif, ref string nProt, ref string dhProt, string proxy, string usuario,
             string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string[] codigos = { "210200", "210210", "210220", "210240" };
             string[] descricoes = { "Confirmacao da Operacao", "Ciencia da Operacao", "Desconhecimento da Operacao", "Operacao nao Realizada" };
             string det = TagEvento("descEvento", descricoes[tpEvento]) + (tpEvento == 3 ? TagEvento("xJust", justif) : "");
@@ -147,8 +142,6 @@ namespace NFe_Util_2G
             string tpEvento, int textoAcentuado, int nroSeq, string dataEvento, ref string retNroProt,
             ref string retDhProt, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Pedido de Prorrogacao") + TagEvento("nProt", nProt) + itensPedido;
             return EventoNFe(cert, tpAmb, chave.Substring(0, 2), "", chave, dataEvento, tpEvento, nroSeq, det,
                 ref msgDados, ref msgRetWS, ref cStat, ref msg, ref retNroProt, ref retDhProt);
@@ -159,8 +152,6 @@ namespace NFe_Util_2G
             string nProt, int textoAcentuado, int nroSeq, string dataEvento, ref string retNroProt,
             ref string retDhProt, string proxy, string usuario, string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Cancelamento de Pedido de Prorrogacao")
                 + TagEvento("idPedidoCancelado", idPedidoCancelado) + TagEvento("nProt", nProt);
             return EventoNFe(cert, tpAmb, chave.Substring(0, 2), "", chave, dataEvento, tpEvento, nroSeq, det,
@@ -176,8 +167,6 @@ namespace NFe_Util_2G
             int nroSeqEvento, ref string nroProtocolo, ref string dhProtocolo, string proxy, string usuario,
             string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Ator interessado na NF-e") + TagEvento("cOrgaoAutor", orgaoAutor)
                 + TagEvento("tpAutor", tpAutor) + TagEvento("verAplic", verAplic)
                 + "<autXML>" + TagEvento(CNPJCPFAutorizado.Length == 11 ? "CPF" : "CNPJ", CNPJCPFAutorizado) + "</autXML>"
@@ -231,8 +220,6 @@ namespace NFe_Util_2G
             string dhHash, ref string nroProt, ref string dhProt, string proxy, string usuario, string senha,
             string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Comprovante de Entrega da NF-e") + TagEvento("cOrgaoAutor", chave.Substring(0, 2))
                 + TagEvento("tpAutor", 1) + TagEvento("verAplic", verAplic) + TagEvento("dhEntrega", dhEntrega)
                 + TagEvento("nDoc", nDoc) + TagEvento("xNome", xNome)
@@ -248,8 +235,6 @@ namespace NFe_Util_2G
             string verAplic, string nProtEvento, ref string nroProt, ref string dhProt, string proxy, string usuario,
             string senha, string licenca)
         {
-            if (Licenca.Recusar(tpAmb, out cStat, out msg))
-                return "";
             string det = TagEvento("descEvento", "Cancelamento Comprovante de Entrega da NF-e")
                 + TagEvento("cOrgaoAutor", chave.Substring(0, 2)) + TagEvento("tpAutor", 1)
                 + TagEvento("verAplic", verAplic) + TagEvento("nProtEvento", nProtEvento);
