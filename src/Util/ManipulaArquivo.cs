@@ -57,6 +57,11 @@ namespace Util
                     msgRetorno = e5.Message;
                     return false;
                 }
+                catch (IOException e6)
+                {
+                    msgRetorno = e6.Message;
+                    return false;
+                }
             }
             else
             {

@@ -73,6 +73,10 @@ namespace Garlerex.Util
 
             try
             {
+                // testa se todos os números do CNPJ são iguais
+                if (vrCNPJ == new string(vrCNPJ[0], vrCNPJ.Length))
+                    return false;
+
                 for (i = 0; i < 14; i++)
                 {
                     rCNPJ[i] = int.Parse(vrCNPJ.Substring(i, 1));
