@@ -110,6 +110,13 @@ namespace Garlerex.Tests
 
             Assert.False(nfe.ValidarXML(1, Arquivo("nfe.txt", NFe()), out msg, out cStat, out erros, out qtde));
             Assert.Contains("não é válido", msg);
+
+            // Caminho vazio ou arquivo que não existe: falso com a mensagem, sem exceção.
+            foreach (string caminho in new[] { "", Path.Combine(pasta, "falta.xml") })
+            {
+                Assert.False(nfe.ValidarXML(1, caminho, out msg, out cStat, out erros, out qtde));
+                Assert.Contains("não é válido", msg);
+            }
         }
 
         [Fact]

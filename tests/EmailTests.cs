@@ -55,8 +55,11 @@ namespace Garlerex.Tests
         [Fact]
         public void EnviarEmailV2EntregaAoServidorSmtpPelaNFeEPelaNFSe()
         {
-            string anexo = Path.Combine(pasta, "danfe.pdf");
-            File.WriteAllText(anexo, "%PDF-1.4");
+            string pdf = Path.Combine(pasta, "danfe.pdf"), xml = Path.Combine(pasta, "nfe.xml");
+            File.WriteAllText(pdf, "%PDF-1.4");
+            File.WriteAllText(xml, "<NFe/>");
+            // Anexos separados por "; ", com espaço depois do separador.
+            string anexo = pdf + "; " + xml;
             foreach (bool nfse in new[] { false, true })
             {
                 using (ServidorSmtp servidor = new ServidorSmtp())
@@ -76,6 +79,7 @@ namespace Garlerex.Tests
                     Assert.Equal(new[] { "tomador@loja.com.br" }, servidor.Destinatarios);
                     Assert.Contains(nfse ? "Subject: NFS-e 7" : "Subject: NF-e 8", servidor.Dados);
                     Assert.Matches("filename=\"?danfe.pdf", servidor.Dados);
+                    Assert.Matches("filename=\"?nfe.xml", servidor.Dados);
                 }
             }
         }

@@ -225,7 +225,11 @@ namespace Garlerex.Tests
             Assert.False(nfe.CriarProcNFe(semEmitente, out _, out _, out cStat, "", out msg, out _, out _, "", "", "", Path.Combine(pasta, "proc.xml"), "", out _));
             Assert.Equal("NFeCriaProcNFe: Não foi possível localizar a UF do emitente no arquivo!", msg);
 
-            string parametros = "<?xml version=\"1.0\"?><Param><siglaWS>SP</siglaWS><tipoAmbiente>2</tipoAmbiente><justificativa>curta</justificativa></Param>";
+            string falta = Path.Combine(pasta, "falta.xml");
+            Assert.False(nfe.CriarProcNFe(falta, out _, out _, out cStat, "", out msg, out _, out _, "", "", "", Path.Combine(pasta, "proc.xml"), "", out _));
+            Assert.Equal("NFeCriaProcNFe: local informado no parâmetro sXMLNFeAssinado não é válido (" + falta + ").", msg);
+
+            string parametros = "<Param><siglaWS>SP</siglaWS><tipoAmbiente>2</tipoAmbiente><justificativa>curta</justificativa></Param>";
             Assert.False(nfe.InutilizarNroNF(ref parametros));
             Assert.Contains("<msgResultado>NFeInutilizar: a justificativa da inutilização deve ter pelo menos 15 caracteres.</msgResultado>", parametros);
 

@@ -34,6 +34,22 @@ namespace Garlerex.Tests
                 + string.Concat(campos.Select(c => "<" + c.tag + ">" + c.valor + "</" + c.tag + ">")) + "</Param>";
         }
 
+        /// <summary>
+        /// Os mesmos parâmetros com uma quebra de linha entre a declaração e a raiz.
+        /// </summary>
+        private static string ComQuebra(string xmlvParams)
+        {
+            return xmlvParams.Replace("?><Param>", "?>\r\n<Param>");
+        }
+
+        /// <summary>
+        /// Os mesmos parâmetros sem a declaração, como cada método os devolve.
+        /// </summary>
+        private static string SemDeclaracao(string xmlvParams)
+        {
+            return xmlvParams.Substring(xmlvParams.IndexOf("<Param>"));
+        }
+
         private static string Campo(string xmlvParams, string tag)
         {
             return XDocument.Parse(xmlvParams).Root.Element(tag).Value;
@@ -170,13 +186,18 @@ namespace Garlerex.Tests
         [Fact]
         public void EnviarPedProrrogSemItensECancelamentoSemPedidoFalham()
         {
-            string xmlvParams = Params(("siglaWS", "SP"), ("tipoAmbiente", 2), ("versao", "4.00"), ("chaveNFe", Chave),
-                ("nProtocolo", Protocolo), ("tpEvento", "111500"), ("nroSeq", 1), ("arquivoRetorno", Arquivo("prorrog.xml")));
+            string xmlvParams = SemDeclaracao(Params(("siglaWS", "SP"), ("tipoAmbiente", 2), ("versao", "4.00"), ("chaveNFe", Chave),
+                ("nProtocolo", Protocolo), ("tpEvento", "111500"), ("nroSeq", 1), ("arquivoRetorno", Arquivo("prorrog.xml"))));
             Assert.False(nfe.EnviarPedProrrog(ref xmlvParams));
             Assert.Equal("NFeEnviaPedProrrog: nenhum item informado para prorrogação.", Campo(xmlvParams, "msgResultado"));
 
-            xmlvParams = Params(("SiglaWS", "SP"), ("TipoAmbiente", 2), ("Versao", "4.00"), ("ChaveNFe", Chave), ("TpEvento", "111502"),
-                ("nProtocolo", Protocolo), ("NroSeq", 1), ("ArquivoRetorno", Arquivo("canc.xml")));
+            xmlvParams = ComQuebra(Params(("siglaWS", "SP"), ("tipoAmbiente", 2), ("versao", "4.00"), ("chaveNFe", Chave),
+                ("nProtocolo", Protocolo), ("itensPedido", ""), ("tpEvento", "111500"), ("nroSeq", 1), ("arquivoRetorno", Arquivo("prorrog.xml"))));
+            Assert.False(nfe.EnviarPedProrrog(ref xmlvParams));
+            Assert.Equal("NFeEnviaPedProrrog: nenhum item informado para prorrogação.", Campo(xmlvParams, "msgResultado"));
+
+            xmlvParams = ComQuebra(Params(("SiglaWS", "SP"), ("TipoAmbiente", 2), ("Versao", "4.00"), ("ChaveNFe", Chave), ("TpEvento", "111502"),
+                ("nProtocolo", Protocolo), ("NroSeq", 1), ("ArquivoRetorno", Arquivo("canc.xml"))));
             Assert.False(nfe.EnviarCancPedProrrog(ref xmlvParams));
             Assert.Equal("NFeEnviaCancPedProrrog: o parâmetro sIdPedidoCancelado não foi informado.", Campo(xmlvParams, "MsgResultado"));
         }
@@ -187,15 +208,24 @@ namespace Garlerex.Tests
             Func<string, string> param = autorizado => Params(("SiglaWS", "AN"), ("TipoAmbiente", 2), ("NomeCertificado", Cert),
                 ("Versao", "1.00"), ("ChaveNFe", Chave), ("CNPJCPFAutor", "11.222.333/0001-81"), ("OrgaoAutor", "35"),
                 ("TpAutor", 1), ("VerAplic", "1.0"), ("CNPJCPFAutorizado", autorizado), ("TpAutorizacao", 1),
-                ("NroSeqEvento", 1), ("PathArquivoXML", Arquivo("ator.xml")), ("Licenca", ""));
+                ("NroSeqEvento", 1), ("PathArquivoXML", Arquivo("ator.xml")), ("Senha", "segredo "), ("Licenca", ""));
             string xmlvParams = param("99.888.777/0001-66");
             Assert.True(nfe.NFeEnviarAtorInter(ref xmlvParams));
             Assert.Equal("128", Campo(xmlvParams, "cStat"));
             Assert.Equal("1", Campo(xmlvParams, "cStatGravaArq"));
+            Assert.Equal("segredo ", Campo(xmlvParams, "Senha"));
             Assert.Matches(@"^\d{15}$", Campo(xmlvParams, "NroProtocolo"));
             Assert.Contains("<autXML><CNPJ>99888777000166</CNPJ></autXML>", File.ReadAllText(Arquivo("ator.xml")));
 
-            xmlvParams = param("");
+            // Arquivo de destino aberto por outro: o evento vale e a gravação falha com -1.
+            using (File.Open(Arquivo("ator.xml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                xmlvParams = param("99.888.777/0001-66");
+                Assert.True(nfe.NFeEnviarAtorInter(ref xmlvParams));
+                Assert.Equal("-1", Campo(xmlvParams, "cStatGravaArq"));
+            }
+
+            xmlvParams = SemDeclaracao(param(""));
             Assert.False(nfe.NFeEnviarAtorInter(ref xmlvParams));
             Assert.Equal("NFeEnviarAtorInter: CNPJ/CPF do autorizado informado não é válido.", Campo(xmlvParams, "MsgResultado"));
         }
@@ -211,12 +241,12 @@ namespace Garlerex.Tests
 
             string xmlvParams = Params(("SiglaWS", "AN"), ("TipoAmbiente", 2), ("NomeCertificado", Cert), ("Versao", "1.00"),
                 ("ChaveNFe", Chave), ("NroCENFe", 1), ("VerAplic", "1.0"), ("DhEntrega", "2024-01-10T15:00:00-03:00"),
-                ("NDoc", "12345678909"), ("xNome", "Fulano de Tal"), ("LatGPS", "-23,550520"), ("LongGPS", "-46,633308"),
+                ("NDoc", "12345678909"), ("xNome", "Fulano de Tal"), ("LatGPS", "-23,550520"), ("LongGPS", "-46.633308"),
                 ("PathComprovante", imagem), ("PathArqXMLRetorno", Arquivo("cenfe.xml")), ("Licenca", ""));
             string autorizado = nfe.NFeEnviarCENFE(ref xmlvParams);
             Assert.Equal("135", Campo(xmlvParams, "cStat"));
             Assert.Contains("<hashComprovante>" + hash + "</hashComprovante>", autorizado);
-            Assert.Contains("<latGPS>-23.550520</latGPS>", autorizado);
+            Assert.Contains("<latGPS>-23.550520</latGPS><longGPS>-46.633308</longGPS>", autorizado);
             Assert.Equal(autorizado, File.ReadAllText(Arquivo("cenfe.xml")));
 
             string cancelado = nfe.NFeEnviarCancCENFe("AN", 2, Cert, "1.00", out string msgDados, out string msgRetWS, out int cStat,
@@ -230,8 +260,8 @@ namespace Garlerex.Tests
         [Fact]
         public void NFeEnviarCENFEECancelamentoSemNumeroDoEventoFalham()
         {
-            string xmlvParams = Params(("SiglaWS", "AN"), ("TipoAmbiente", 2), ("Versao", "1.00"), ("ChaveNFe", Chave),
-                ("PathArqXMLRetorno", Arquivo("cenfe.xml")));
+            string xmlvParams = ComQuebra(Params(("SiglaWS", "AN"), ("TipoAmbiente", 2), ("Versao", "1.00"), ("ChaveNFe", Chave),
+                ("PathArqXMLRetorno", Arquivo("cenfe.xml"))));
             Assert.Equal("", nfe.NFeEnviarCENFE(ref xmlvParams));
             Assert.Equal("NFeEnviaCEe: obrigatório informar o número sequencial do evento nroCENFe.", Campo(xmlvParams, "MsgResultado"));
 

@@ -76,7 +76,7 @@ namespace Garlerex.Servicos.NFe
             if (!File.Exists(arquivoXMLPathOrigem))
             {
                 msgResultado = "NFeBuscar: o arquivo XML '" + arquivoXMLPathOrigem + "' informado não foi localizado. Verifique se o caminho é válido!";
-                return true;
+                return false;
             }
 
             return true;

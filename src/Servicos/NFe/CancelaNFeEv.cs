@@ -130,13 +130,13 @@ namespace Garlerex.Servicos.NFe
                 }
             }
 
-            if (!string.IsNullOrEmpty(pathXMLAutorizado) && !Directory.Exists(Path.GetDirectoryName(pathXMLAutorizado)))
+            if (!string.IsNullOrEmpty(pathXMLAutorizado) && !Directory.Exists(pathXMLAutorizado))
             {
                 msgResultado = "NFeCancelar: o diretorio informado no parâmetro 'sDirNFeCancel' não é válido.";
                 return true;
             }
 
-            if (!string.IsNullOrEmpty(pathXMLPedido) && !Directory.Exists(Path.GetDirectoryName(pathXMLPedido)))
+            if (!string.IsNullOrEmpty(pathXMLPedido) && !Directory.Exists(pathXMLPedido))
             {
                 msgResultado = "NFeCancelar: o diretorio informado no parâmetro 'sDiretorioPedido' não é válido.";
                 return true;

@@ -13,7 +13,8 @@ namespace Garlerex.Servicos.NFe
 
         /// <summary>
         /// Talks to the GTIN web service directly rather than through the helper. Any exception
-        /// inside returns false with the outputs left as set so far.
+        /// inside returns false with its message in msgRetLiteral and the other outputs left as
+        /// set so far.
         /// </summary>
         internal bool ConsultarGTIN(string nomeCertificado, string versao,
              string GTIN, out string msgDados, out string msgRetDadosWs, out Int32 cStat, out string msgRetLiteral,
@@ -131,6 +132,7 @@ namespace Garlerex.Servicos.NFe
             catch (Exception ex)
             {
                 Console.Write(ex.Message);
+                msgRetLiteral = "NFeConsultarGTIN: " + ex.Message;
                 return false;
             }
         }

@@ -124,7 +124,7 @@ namespace Garlerex.Servicos.NFe
                 if (!ManipulaArquivos.GravarArquivo(out msgRetGravacao, retXml, pathXMLNFeProcNFe))
                 {
                     statusGravacao = -1; //Erro na gravação do arquivo
-                    msgRetGravacao = "Erro ao gravar XML.";
+                    msgRetGravacao = "Erro ao gravar XML. " + msgRetGravacao;
                     return true;
                 }
             }
@@ -142,9 +142,9 @@ namespace Garlerex.Servicos.NFe
 
         private bool ValidarCriarProcNFe(ref string msgResultado, string pathXMLNFeAssinado, string pathXMLNFeProcNFe)
         {
-            // The signed file's directory must exist and its name must end in .XML, checked
-            // case-insensitively. Whether the file itself exists is not checked here.
-            if (!Directory.Exists(Path.GetDirectoryName(pathXMLNFeAssinado)) || !pathXMLNFeAssinado.ToUpper().EndsWith(".XML"))
+            // The signed file must exist and its name must end in .XML, checked
+            // case-insensitively.
+            if (!File.Exists(pathXMLNFeAssinado) || !pathXMLNFeAssinado.ToUpper().EndsWith(".XML"))
             {
                 msgResultado = "NFeCriaProcNFe: local informado no parâmetro sXMLNFeAssinado não é válido (" + pathXMLNFeAssinado + ").";
                 return true;

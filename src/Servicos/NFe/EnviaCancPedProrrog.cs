@@ -151,15 +151,15 @@ namespace Garlerex.Servicos.NFe
             _xmlParams.PreserveWhitespace = true;
             _xmlParams.LoadXml(paramsXml);
 
-            // The root is taken as the second top-level node. The input is therefore expected to
-            // have exactly one node, such as an XML declaration, before the root element.
-            XmlNode _raiz = _xmlParams.FirstChild.NextSibling;
+            // The root element is taken whatever comes before it: a declaration, a line break or
+            // nothing.
+            XmlNode _raiz = _xmlParams.DocumentElement;
 
             for (int i = 0; i < _raiz.ChildNodes.Count; i++)
             {
                 _nomeTag = _raiz.ChildNodes[i].Name.ToString();
                 // InnerText is already trimmed here, so the later Trim calls change nothing. Senha
-                // is assigned without another Trim but is still trimmed by this line.
+                // is read from the node itself, untrimmed.
                 _conteudo = _raiz.ChildNodes[i].InnerText.Trim();
                 switch (_nomeTag)
                 {
@@ -255,7 +255,7 @@ namespace Garlerex.Servicos.NFe
                         vParams.Usuario = _conteudo.Trim();
                         break;
                     case "Senha":
-                        vParams.Senha = _conteudo;
+                        vParams.Senha = _raiz.ChildNodes[i].InnerText;
                         break;
                     case "Licenca":
                         vParams.Licenca = _conteudo.Trim();

@@ -58,10 +58,10 @@ namespace Garlerex.Servicos.NFe
             msgResultado = "";
 
             // Both ';' and ',' split the lists, and empty entries are dropped, so "a@x;;b@y,"
-            // gives two addresses. Entries are not trimmed, so "a@x; b@y" keeps a leading space on
-            // the second address.
+            // gives two addresses. Address entries are not trimmed, so "a@x; b@y" keeps a leading
+            // space on the second address; attachment paths are trimmed.
             char[] charSeparators = new char[] { ';', ',' };
-            string[] anexos = anexo.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
+            string[] anexos = Array.ConvertAll(anexo.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries), a => a.Trim());
             string[] emailsDestinatarios = emailsDestinatario.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
             string[] _emailsBCCs = emailsBCC.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
 

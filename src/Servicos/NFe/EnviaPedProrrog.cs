@@ -105,7 +105,7 @@ namespace Garlerex.Servicos.NFe
                 return true;
             }
 
-            if (chaveNFe.Length != 44)
+            if (string.IsNullOrEmpty(chaveNFe) || chaveNFe.Length != 44)
             {
                 msgResultado = "NFeEnviaPedProrrog: a chave da NF-e está em branco, ou não possui 44 caracteres.";
                 return true;
@@ -131,7 +131,7 @@ namespace Garlerex.Servicos.NFe
             }
 
             // The protocol number must be exactly 15 characters.
-            if (nProt.Length != 15)
+            if (string.IsNullOrEmpty(nProt) || nProt.Length != 15)
             {
                 msgResultado = "NFeEnviaPedProrrog: a parâmetro snProt está em branco, ou não possui 15 caracteres.";
                 return true;
@@ -171,9 +171,9 @@ namespace Garlerex.Servicos.NFe
             xmlDocument.PreserveWhitespace = true;
             xmlDocument.LoadXml(paramsXml);
 
-            // The root is taken as the second top-level node, which assumes a leading declaration
-            // or other node before the root element.
-            XmlNode xmlRoot = xmlDocument.FirstChild.NextSibling;
+            // The root element is taken whatever comes before it: a declaration, a line break or
+            // nothing.
+            XmlNode xmlRoot = xmlDocument.DocumentElement;
 
 
             for (int i = 0; i < xmlRoot.ChildNodes.Count; i++)
@@ -194,13 +194,13 @@ namespace Garlerex.Servicos.NFe
                     case "chaveNFe": vParams.chaveNFe = tagText.Trim(); break;
                     case "nProtocolo": vParams.nProt = tagText.Trim(); break;
                     // Keeps raw markup from the first "<itemPedido " to the end of the last
-                    // "</itemPedido>"; 13 is the length of that closing tag. If either tag is
-                    // missing, Substring throws.
+                    // "</itemPedido>"; 13 is the length of that closing tag. Without items it is
+                    // left empty, for the validation to report.
                     case "itensPedido":
                         vParams.itensPedido = xmlRoot.ChildNodes[i].OuterXml;
                         int start = vParams.itensPedido.IndexOf("<itemPedido ");
                         int end = vParams.itensPedido.LastIndexOf("</itemPedido>");//+13
-                        vParams.itensPedido = vParams.itensPedido.Substring(start, end - start + 13); break;
+                        vParams.itensPedido = start > -1 && end > start ? vParams.itensPedido.Substring(start, end - start + 13) : ""; break;
                     case "tpEvento": vParams.tpEvento = tagText.Trim(); break;
                     case "textoAcentuado": if (int.TryParse(tagText, out varInt)) vParams.textoAcentuado = varInt; break;
                     case "nroSeq": if (int.TryParse(tagText, out varInt)) vParams.nroSeq = varInt; break;
@@ -214,7 +214,7 @@ namespace Garlerex.Servicos.NFe
                     case "proxy": vParams.proxy = tagText.Trim(); break;
                     case "usuario": vParams.usuario = tagText.Trim(); break;
                     // The password is taken as read, while other fields are trimmed.
-                    case "senha": vParams.senha = tagText; break;
+                    case "senha": vParams.senha = xmlRoot.ChildNodes[i].InnerText; break;
                     case "licenca": vParams.licenca = tagText.Trim(); break;
                 } //Switch
 

@@ -158,8 +158,8 @@ namespace Garlerex.Servicos.NFe
 
 
             // justificativa, ano, serie and versao come through the parser; if their node is
-            // absent they are null, and the Length checks throw.
-            if (justificativa.Length < 15)
+            // absent they are null, which fails the checks below.
+            if (justificativa == null || justificativa.Length < 15)
             {
                 msgResultado = NOME_FUNCAO + " a justificativa da inutilização deve ter pelo menos 15 caracteres.";
                 cStat = -1;
@@ -167,7 +167,7 @@ namespace Garlerex.Servicos.NFe
             }
 
             // The year must be exactly two characters; its content is not checked for digits.
-            if (ano.Length != 2)
+            if (ano == null || ano.Length != 2)
             {
                 msgResultado = NOME_FUNCAO + " o ano deve ser passado com 2 dígitos.";
                 cStat = -1;
@@ -217,7 +217,7 @@ namespace Garlerex.Servicos.NFe
             oXmlCmdRet.LoadXml(paramsXml);
 
             // pega o node Param (ignora o cabeçalho)
-            oXmlNodeCmdRet = oXmlCmdRet.FirstChild.NextSibling;
+            oXmlNodeCmdRet = oXmlCmdRet.DocumentElement;
 
 
             for (int x = 0; x < oXmlNodeCmdRet.ChildNodes.Count; x++)

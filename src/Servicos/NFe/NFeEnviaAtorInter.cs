@@ -151,8 +151,8 @@ namespace Garlerex.Servicos.NFe
                 return false;
             }
 
-            // Zero is accepted by this range although the message lists only 1 to 3.
-            if (tpAutor < 0 || tpAutor > 3)
+            // Only 1 to 3 are accepted, as the message lists.
+            if (tpAutor < 1 || tpAutor > 3)
             {
                 msgResultado = NOME_FUNCAO + " Tipo de autor informado não é válido. As opções são: 1-Geração do Evento pelo Emitente, 2-Geração do Evento pelo Destinatário ou 3-Geração do Evento pelo Transportador Contratado.";
                 return false;
@@ -190,7 +190,7 @@ namespace Garlerex.Servicos.NFe
             oXmlCmdRet.LoadXml(paramsXml);
 
             // pega o node Param (ignora o cabeçalho)
-            oXmlNodeCmdRet = oXmlCmdRet.FirstChild.NextSibling;
+            oXmlNodeCmdRet = oXmlCmdRet.DocumentElement;
 
 
             for (int x = 0; x < oXmlNodeCmdRet.ChildNodes.Count; x++)
@@ -280,7 +280,7 @@ namespace Garlerex.Servicos.NFe
                         break;
                     case "Senha":
                         // Senha is not trimmed, so trailing spaces in a password are kept.
-                        vParams.senha = vInnerText; // LIMPEZA ANTERIOR: .Trim(); <- Quando o usuário possuia padrão de senha com um espaço no final, não permitia o acesso da mesma.
+                        vParams.senha = oXmlNodeCmdRet.ChildNodes[x].InnerText; // LIMPEZA ANTERIOR: .Trim(); <- Quando o usuário possuia padrão de senha com um espaço no final, não permitia o acesso da mesma.
                         break;
                     case "Licenca":
                         vParams.licenca = vInnerText.Trim();

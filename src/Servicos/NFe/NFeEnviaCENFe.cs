@@ -1,5 +1,6 @@
 using Garlerex.Util;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -177,9 +178,8 @@ namespace Garlerex.Servicos.NFe
             // LoadXml throws on malformed input, and the exception is not caught here.
             docVendas.LoadXml(paramsXml);
 
-            // Takes the node after the first one as the root, so the input is expected to begin
-            // with a declaration; without one this skips the real root.
-            System.Xml.XmlNode nodeRaiz = docVendas.FirstChild.NextSibling;
+            // Takes the root element, whether or not a declaration or a line break comes first.
+            System.Xml.XmlNode nodeRaiz = docVendas.DocumentElement;
 
             for (int i1 = 0; i1 < nodeRaiz.ChildNodes.Count; i1++)
             {
@@ -196,8 +196,8 @@ namespace Garlerex.Servicos.NFe
                         rParams.SiglaWS = nodeValor.Trim();
                         break;
 
-                    // TryParse uses the current culture, so for LatGPS and LongGPS the decimal
-                    // separator depends on the machine settings.
+                    // LatGPS and LongGPS take a comma or a period as the decimal separator,
+                    // whatever the machine settings.
                     case "TipoAmbiente":
                         if (int.TryParse(nodeValor, out i))
                         {
@@ -264,14 +264,14 @@ namespace Garlerex.Servicos.NFe
                         break;
 
                     case "LatGPS":
-                        if (double.TryParse(nodeValor, out j))
+                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out j))
                         {
                             rParams.LatGPS = j;
                         }
                         break;
 
                     case "LongGPS":
-                        if (double.TryParse(nodeValor, out j))
+                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out j))
                         {
                             rParams.LongGPS = j;
                         }
@@ -299,7 +299,7 @@ namespace Garlerex.Servicos.NFe
 
                     case "Senha":
                         // The password is the only value kept untrimmed, so its spaces survive.
-                        rParams.Senha = nodeValor;
+                        rParams.Senha = nodeRaiz.ChildNodes[i1].InnerText;
                         break;
 
                     case "Licenca":

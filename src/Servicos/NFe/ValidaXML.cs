@@ -19,8 +19,7 @@ namespace Garlerex.Servicos.NFe
             qtdeErros = 0;
             cStat = 0;
 
-            // Here false means invalid; an empty path passes validation, and ReadAllText then
-            // throws.
+            // Here false means invalid, as for an empty path or a file that does not exist.
             if (!ValidarValidarXML(ref msgResultado, arquivoPath))
                 return false;
 
@@ -32,15 +31,11 @@ namespace Garlerex.Servicos.NFe
 
         private bool ValidarValidarXML(ref string msgResultado, string arquivoPath)
         {
-            if (!String.IsNullOrEmpty(arquivoPath))
+            // Requires an existing file with an .xml extension.
+            if (String.IsNullOrEmpty(arquivoPath) || !System.IO.File.Exists(arquivoPath) || !arquivoPath.ToUpper().EndsWith(".XML"))
             {
-                // Requires an existing directory and an .xml extension; the file itself is not
-                // checked to exist.
-                if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(arquivoPath)) || !arquivoPath.ToUpper().EndsWith(".XML"))
-                {
-                    msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
-                    return false;
-                }
+                msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
+                return false;
             }
 
 
