@@ -138,16 +138,18 @@ namespace Garlerex.Tests
             string[] pares = { "siglaWS", "SP", "tipoAmbiente", "2", "nomeCertificado", Ambiente.NomeCertificado, "versao", "4.00",
                                "arquivoDestino", destino, "nroSeqIECTe", "1", "chaveCTe", chave, "protocoloCTe", "135240000000001",
                                "dhTentativaEntrega", DhEvento, "nroTentativaEntrega", "1", "tpMotivo", "1", "latitude", "-23,55",
-                               "longitude", "-46,63", "arqTentativaEntrega", imagem, "dhHashTentativaEntrega", DhEvento,
+                               "longitude", "-46.63", "arqTentativaEntrega", imagem, "dhHashTentativaEntrega", DhEvento,
                                "chavesNFeEntrega", DadosCTe.Chave("55", 1), "dhEvento", DhEvento };
             string parametros = Param(pares);
             Assert.True(cte.CTeEnviarIE(ref parametros), parametros);
             Assert.Equal("135", Saida(parametros, "cStat"));
             Assert.Contains("<hashTentativaEntrega>", Saida(parametros, "msgDados"));
+            Assert.Contains("<latitude>-23.550000</latitude><longitude>-46.630000</longitude>", Saida(parametros, "msgDados"));
             Assert.Equal(Saida(parametros, "retornoXML"), File.ReadAllText(destino));
 
+            // Sem arquivoDestino e com quebra de linha depois da declaração: o motivo inválido é apontado.
             pares[21] = "5";
-            parametros = Param(pares);
+            parametros = Param(pares.Take(8).Concat(pares.Skip(10)).ToArray()).Replace("?><", "?>\n<");
             Assert.False(cte.CTeEnviarIE(ref parametros));
             Assert.Equal("-7", Saida(parametros, "cStat"));
         }
@@ -160,17 +162,18 @@ namespace Garlerex.Tests
             string[] pares = { "siglaWS", "SP", "tpAmb", "2", "nomeCertificado", Ambiente.NomeCertificado, "versao", "4.00",
                                "arqXMLPathCompletoSalva", destino, "nroCECTe", "1", "chCTe", chave, "nProtCTe", "135240000000001",
                                "dhEntrega", DhEvento, "nDocRecebeu", "12345678900", "xNome", "RECEBEDOR TESTE", "latitude", "-23,55",
-                               "longitude", "-46,63", "dhHashEntrega", DhEvento, "chavesNFeEntrega", DadosCTe.Chave("55", 1),
+                               "longitude", "-46.63", "dhHashEntrega", DhEvento, "chavesNFeEntrega", DadosCTe.Chave("55", 1),
                                "dhEvento", DhEvento, "pathComprovanteEntrega", imagem };
             string parametros = Param(pares);
             Assert.True(cte.CTeEnviarCE(ref parametros), parametros);
             Assert.Equal("135", Saida(parametros, "cStat"));
             Assert.Equal("1", Saida(parametros, "cStatSalvaArq"));
             Assert.Contains("<hashEntregaCTe>" + Saida(parametros, "hashEntrega") + "</hashEntregaCTe>", Saida(parametros, "msgDados"));
+            Assert.Contains("<latitude>-23.550000</latitude><longitude>-46.630000</longitude>", Saida(parametros, "msgDados"));
             Assert.Equal(Saida(parametros, "XMLRet"), File.ReadAllText(destino));
 
             pares[27] = "2024-01-10";
-            parametros = Param(pares);
+            parametros = Param(pares).Replace("?><", "?>\n<");
             Assert.False(cte.CTeEnviarCE(ref parametros));
             Assert.Contains("data da entrega não está em um formato válido", Saida(parametros, "msgResultado"));
         }

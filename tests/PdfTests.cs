@@ -78,6 +78,12 @@ namespace Garlerex.Tests
 
             Assert.Equal(-1, cStat);
             Assert.Equal("CTeGeraDACTe: O arquivo '' não foi encontrado. Verifique se o caminho é válido!", msg);
+
+            string falta = Path.Combine(pasta, "falta.xml");
+            cStat = new CTeDLL().CTeGerarDACTe(falta, "", "", "", "dacte.pdf", pasta, "", 1, false, "", false, false, "", "", 0, "",
+                false, false, false, "", "", out msg);
+            Assert.Equal(-1, cStat);
+            Assert.Equal("CTeGeraDACTe: O arquivo '" + falta + "' não foi encontrado. Verifique se o caminho é válido!", msg);
         }
     }
 }

@@ -100,7 +100,7 @@ namespace Garlerex.Servicos.CTe
 			if (justificativa.Length < 15) { msgResultado = NOME_FUNCAO + " a justificativa do cancelamento deve ter pelo menos 15 caracteres."; cStat = -1; return true; } //a justificativa do cancelamento tem que ter mais do que 15 caracteres
 
 			// Confere se se o parâmetro diretório é válido
-			if (!String.IsNullOrEmpty(diretorio) && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(diretorio))) { msgResultado = NOME_FUNCAO + " impossível criar arquivo. Verifique se o caminho é válido e/ou se tem permissão de gravação!"; cStat = -3; return true; }
+			if (!String.IsNullOrEmpty(diretorio) && !System.IO.Directory.Exists(diretorio)) { msgResultado = NOME_FUNCAO + " impossível criar arquivo. Verifique se o caminho é válido e/ou se tem permissão de gravação!"; cStat = -3; return true; }
 
 			return false;
 		}

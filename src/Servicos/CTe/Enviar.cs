@@ -105,7 +105,9 @@ namespace Garlerex.Servicos.CTe
                     return false;
                 }
 
-                if (cdRetorno.Equals(100))
+                // Only the synchronous reply holds the authorised XML; the receipt flow leaves it
+                // empty and writes no authorised file here.
+                if (cdRetorno.Equals(100) && retornoCTeEnvio != "")
                     if (!global::Util.ManipulaArquivo.gravarArquivo(out msgErrSaveFile, retornoCTeEnvio, arquivoAutorizado))
                     {
                         msgResultado = string.Join("|", msgResultado, msgErrSaveFile);

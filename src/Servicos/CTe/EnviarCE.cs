@@ -1,6 +1,7 @@
 namespace Garlerex.Servicos.CTe
 {
 	using System;
+	using System.Globalization;
 	using System.Xml;
 	using System.Xml.Linq;
 	using global::Util;
@@ -110,9 +111,9 @@ namespace Garlerex.Servicos.CTe
 
 			doc.LoadXml(paramsXml);
 
-			// This expects the first node to be the XML declaration and the parameter element to
-			// follow it. Without a declaration this selects the wrong node.
-			var param = doc.FirstChild.NextSibling;
+			// The parameter element is the root, whether or not a declaration or a line break
+			// comes first.
+			var param = doc.DocumentElement;
 
 			for (int i = 0; i < param.ChildNodes.Count; i++)
 			{
@@ -160,13 +161,13 @@ namespace Garlerex.Servicos.CTe
 						ret.xNome = val.Trim();
 						break;
 					case "latitude":
-						// double.TryParse uses the current culture, so the decimal separator the
-						// caller must use depends on the machine locale. A failed parse leaves 0.
-						if (double.TryParse(val, out double latitude))
+						// A comma or a period is taken as the decimal separator, whatever the
+						// machine locale. A failed parse leaves 0.
+						if (double.TryParse(val.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double latitude))
 							ret.latitude = latitude;
 						break;
 					case "longitude":
-						if (double.TryParse(val, out double longitude))
+						if (double.TryParse(val.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double longitude))
 							ret.longitude = longitude;
 						break;
 					case "dhHashEntrega":

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -146,7 +147,7 @@ namespace Garlerex.Servicos.CTe
                 return true;
             }
 
-            if (arqRetorno.EndsWith(@"\"))
+            if (!string.IsNullOrEmpty(arqRetorno) && arqRetorno.EndsWith(@"\"))
             {
                 msgResultado = string.Concat(NOME_FUNCAO, " nome do arquivo ", arqRetorno, " não é válido.");
                 cStat = -3;
@@ -275,9 +276,9 @@ namespace Garlerex.Servicos.CTe
         }
 
         /// <summary>
-        /// Reads the children of the second top-level node. FirstChild is expected to be the XML
-        /// declaration, so a document without one maps the wrong node. Unknown tags are ignored.
-        /// Numeric tags that fail to parse leave the field at 0.
+        /// Reads the children of the root element, whether or not a declaration or a line break
+        /// comes first. Unknown tags are ignored. Numeric tags that fail to parse leave the field
+        /// at 0.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -290,7 +291,7 @@ namespace Garlerex.Servicos.CTe
             XPathDocument.PreserveWhitespace = true;
 
             XPathDocument.LoadXml(paramsXml);
-            XmlNode raiz = XPathDocument.FirstChild.NextSibling; ;
+            XmlNode raiz = XPathDocument.DocumentElement;
 
             for (int i = 0; i < raiz.ChildNodes.Count; i++)
             {
@@ -340,13 +341,13 @@ namespace Garlerex.Servicos.CTe
                         vParams.xJustMotivo = node_value.Trim();
                         break;
                     case "latitude":
-                        // double.TryParse uses the current culture. Under a comma-decimal culture,
-                        // "-23.5" does not parse as -23.5.
-                        if (double.TryParse(node_value, out vDouble))
+                        // A comma or a period is taken as the decimal separator, so "-23,5" and
+                        // "-23.5" both give -23.5 under any culture.
+                        if (double.TryParse(node_value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out vDouble))
                             vParams.latitude = vDouble;
                         break;
                     case "longitude":
-                        if (double.TryParse(node_value, out vDouble))
+                        if (double.TryParse(node_value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out vDouble))
                             vParams.longitude = vDouble;
                         break;
                     case "arqTentativaEntrega":

@@ -87,8 +87,8 @@ namespace Garlerex.Servicos.CTe
 		{
 			msgResultado = "";
 
-			// Only emptiness is checked. A path to a missing file makes ReadAllText throw.
-			if (String.IsNullOrEmpty(arquivoXMLCTe)) { msgResultado = NOME_FUNCAO + " O arquivo '" + arquivoXMLCTe + "' não foi encontrado. Verifique se o caminho é válido!"; return true; }
+			// The file must be named and exist.
+			if (String.IsNullOrEmpty(arquivoXMLCTe) || !System.IO.File.Exists(arquivoXMLCTe)) { msgResultado = NOME_FUNCAO + " O arquivo '" + arquivoXMLCTe + "' não foi encontrado. Verifique se o caminho é válido!"; return true; }
 
 			return false;
 		}
