@@ -136,6 +136,11 @@ namespace Garlerex.Tests
             Assert.True(cStat == 5000, msg);
 
             Assert.Equal("", new GeraLoteRPSV2Json().GerarLoteRPSV2Json("3550308", "CN=NAO EXISTE", "9", json));
+
+            // Prestador identificado pelo CPF: o lote leva o mesmo CPF.
+            xml = new GeraLoteRPSV2Json().GerarLoteRPSV2Json("3550308", Ambiente.NomeCertificado, "10",
+                json.Replace("{\"Cnpj\":\"11222333000181\"}", "{\"Cpf\":\"52998224725\"}"));
+            Assert.Contains("<LoteRps versao=\"2.03\"><NumeroLote>10</NumeroLote><CpfCnpj><Cpf>52998224725</Cpf></CpfCnpj>", xml);
         }
     }
 }

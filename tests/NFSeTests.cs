@@ -202,10 +202,16 @@ namespace Garlerex.Tests
             Assert.Equal("-1", XElement.Parse(xml).Element("cStat").Value);
             Assert.StartsWith("NFSeConsultarServicoTomado:", XElement.Parse(xml).Element("MsgResultado").Value);
 
-            xml = parametros.Replace("<TipoAmbiente>2<", "<TipoAmbiente>1<");
+            xml = parametros.Replace("<TipoAmbiente>2<", "<TipoAmbiente>1<").Replace("?><Param>", "?>\r\n<Param>");
             Assert.Equal("", nfse.ConsultarNFSeServicoTomado(ref xml));
             Assert.Equal("-99", XElement.Parse(xml).Element("cStat").Value);
             Assert.StartsWith("NFSeConsultarServicoTomado: Erro ao consultar a licença.", XElement.Parse(xml).Element("MsgResultado").Value);
+
+            // Consulta só pelo período (sem NumeroNfse), com data inválida.
+            xml = parametros.Replace("<NumeroNfse>" + numero + "</NumeroNfse>", "").Replace("01/01/2024", "32/01/2024");
+            Assert.Equal("", nfse.ConsultarNFSeServicoTomado(ref xml));
+            Assert.Equal("-1", XElement.Parse(xml).Element("cStat").Value);
+            Assert.Equal("NFSeConsultarServicoTomado: a data '32/01/2024' não é válida.", XElement.Parse(xml).Element("MsgResultado").Value);
         }
 
         [Fact]

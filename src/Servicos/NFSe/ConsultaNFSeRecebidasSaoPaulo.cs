@@ -157,8 +157,8 @@ namespace Garlerex.Servicos.NFSe
             {
                 xltPedido = new XDocument(
                     new XElement(ns + "PedidoConsultaNFePeriodo",
-                        new XAttribute(XNamespace.Xmlns + "xsi", "http://www.prefeitura.sp.gov.br/nfe"),
-                        new XAttribute(XNamespace.Xmlns + "xsd", "http://www.w3.org/2001/XMLSchema-instance"),
+                        new XAttribute(XNamespace.Xmlns + "xsi", "http://www.w3.org/2001/XMLSchema-instance"),
+                        new XAttribute(XNamespace.Xmlns + "xsd", "http://www.w3.org/2001/XMLSchema"),
                         new XAttribute("xmlns", "http://www.prefeitura.sp.gov.br/nfe"),
                         new XElement("Cabecalho",
                             new XAttribute("Versao", versaoXml),
@@ -174,8 +174,8 @@ namespace Garlerex.Servicos.NFSe
             {
                 xltPedido = new XDocument(
                     new XElement(ns + "PedidoConsultaNFePeriodo",
-                        new XAttribute(XNamespace.Xmlns + "xsi", "http://www.prefeitura.sp.gov.br/nfe"),
-                        new XAttribute(XNamespace.Xmlns + "xsd", "http://www.w3.org/2001/XMLSchema-instance"),
+                        new XAttribute(XNamespace.Xmlns + "xsi", "http://www.w3.org/2001/XMLSchema-instance"),
+                        new XAttribute(XNamespace.Xmlns + "xsd", "http://www.w3.org/2001/XMLSchema"),
                         new XAttribute("xmlns", "http://www.prefeitura.sp.gov.br/nfe"),
                         new XElement("Cabecalho",
                             new XAttribute("Versao", versaoXml),

@@ -1,6 +1,7 @@
 namespace Garlerex.Servicos.NFSe
 {
     using System;
+    using System.Globalization;
     using System.Xml;
     using System.Xml.Linq;
     using System.Xml.Schema;
@@ -31,39 +32,55 @@ namespace Garlerex.Servicos.NFSe
             /**************************************************************************/
             // TRANSFORMAR O XML EM ESTRUTURA
             tParams Params;
-            // Expects a declaration (or other node) first and the parameter element second; see
-            // TraformarStringXmlToStruct.
+            // The parameter element is the root; see TraformarStringXmlToStruct.
             Params = TraformarStringXmlToStruct(XmlvParams);
             /**************************************************************************/
 
-            Params.NumeroNFSe = TrataDados.RetornaApenasNumeros(Params.NumeroNFSe);
+            // A query by period alone may leave NumeroNfse out; it is then taken as empty.
+            Params.NumeroNFSe = TrataDados.RetornaApenasNumeros(Params.NumeroNFSe ?? "");
             // Each date is reparsed and rewritten as yyyy-MM-dd, e.g. "05/03/2024" becomes
-            // "2024-03-05" under a day-first culture. DateTime.Parse uses the current culture, so
-            // the same text can give a different date on another machine, and unparsable text
-            // throws rather than setting an error message.
+            // "2024-03-05". The dates are read as pt-BR (day first, or yyyy-MM-dd) on any machine,
+            // and text that does not parse ends the call with cStat -1 and its message.
+            CultureInfo culturaBR = new CultureInfo("pt-BR");
+            string dataInvalida = null;
             if (!string.IsNullOrEmpty(Params.DataInicialEmissao))
             {
                 DateTime dtIniEmiss;
-                dtIniEmiss = DateTime.Parse(Params.DataInicialEmissao);
-                Params.DataInicialEmissao = dtIniEmiss.ToString("yyyy-MM-dd");
+                if (DateTime.TryParse(Params.DataInicialEmissao, culturaBR, DateTimeStyles.None, out dtIniEmiss))
+                    Params.DataInicialEmissao = dtIniEmiss.ToString("yyyy-MM-dd");
+                else
+                    dataInvalida = Params.DataInicialEmissao;
             }
             if (!string.IsNullOrEmpty(Params.DataFinalEmissao))
             {
                 DateTime dtFimEmiss;
-                dtFimEmiss = DateTime.Parse(Params.DataFinalEmissao);
-                Params.DataFinalEmissao = dtFimEmiss.ToString("yyyy-MM-dd");
+                if (DateTime.TryParse(Params.DataFinalEmissao, culturaBR, DateTimeStyles.None, out dtFimEmiss))
+                    Params.DataFinalEmissao = dtFimEmiss.ToString("yyyy-MM-dd");
+                else
+                    dataInvalida = Params.DataFinalEmissao;
             }
             if (!string.IsNullOrEmpty(Params.DataInicialCompetencia))
             {
                 DateTime DtIniComp;
-                DtIniComp = DateTime.Parse(Params.DataInicialCompetencia);
-                Params.DataInicialCompetencia = DtIniComp.ToString("yyyy-MM-dd");
+                if (DateTime.TryParse(Params.DataInicialCompetencia, culturaBR, DateTimeStyles.None, out DtIniComp))
+                    Params.DataInicialCompetencia = DtIniComp.ToString("yyyy-MM-dd");
+                else
+                    dataInvalida = Params.DataInicialCompetencia;
             }
             if (!string.IsNullOrEmpty(Params.DataFinalCompetencia))
             {
                 DateTime DtFimComp;
-                DtFimComp = DateTime.Parse(Params.DataFinalCompetencia);
-                Params.DataFinalCompetencia = DtFimComp.ToString("yyyy-MM-dd");
+                if (DateTime.TryParse(Params.DataFinalCompetencia, culturaBR, DateTimeStyles.None, out DtFimComp))
+                    Params.DataFinalCompetencia = DtFimComp.ToString("yyyy-MM-dd");
+                else
+                    dataInvalida = Params.DataFinalCompetencia;
+            }
+            if (dataInvalida != null)
+            {
+                Params.cStat = -1;
+                Params.MsgResultado = "NFSeConsultarServicoTomado: a data '" + dataInvalida + "' não é válida.";
+                XmlvParams = ConverteToXML(Params);
+                return "";
             }
 
             // With no certificate named, one is looked up and written back into Params; status
@@ -261,9 +278,9 @@ namespace Garlerex.Servicos.NFSe
         }
 
         /// <summary>
-        /// Reads the second top-level node's children by element name. Unknown names are ignored,
-        /// and repeated names keep the last value. Text is trimmed, and a non-numeric TipoAmbiente
-        /// is left at 0. A document with no second top-level node throws a null reference.
+        /// Reads the root element's children by element name. Unknown names are ignored, and
+        /// repeated names keep the last value. Text is trimmed, and a non-numeric TipoAmbiente is
+        /// left at 0.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -276,9 +293,8 @@ namespace Garlerex.Servicos.NFSe
                 PreserveWhitespace = true
             };
             x.LoadXml(paramsXml);
-            // The second top-level node is taken as the parameter element, so input without an XML
-            // declaration (or other leading node) before it does not parse as intended.
-            XmlNode TagParam = x.FirstChild.NextSibling;
+            // The root element is the parameter element, whatever comes before it.
+            XmlNode TagParam = x.DocumentElement;
 
             for (int i = 0; i < TagParam.ChildNodes.Count; i++)
             {

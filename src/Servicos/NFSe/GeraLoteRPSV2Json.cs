@@ -22,9 +22,10 @@ namespace Garlerex.Servicos.NFSe
             if (cStat != 5300)
                 return "";
 
-            // The CNPJ is the 14 characters after the 26-character tag sequence; if that tag is
-            // absent, IndexOf gives -1 and the offset lands at 25.
-            string CNPJ = XMLRPS.Substring(XMLRPS.IndexOf("<Prestador><CpfCnpj><Cnpj>")+26,14);
+            // The provider's CpfCnpj content (Cnpj or Cpf) follows the 20-character tag sequence
+            // and goes into the batch as it is; without that sequence it stays empty.
+            int inicioCpfCnpj = XMLRPS.IndexOf("<Prestador><CpfCnpj>");
+            string CpfCnpj = inicioCpfCnpj > -1 ? XMLRPS.Substring(inicioCpfCnpj + 20, XMLRPS.IndexOf("</CpfCnpj>", inicioCpfCnpj) - inicioCpfCnpj - 20) : "";
             string InscMunicipal = "";
 
             // The municipal registration is read only when both tags appear; 30 is the length of
@@ -38,7 +39,7 @@ namespace Garlerex.Servicos.NFSe
 
             string XMLENVLOTE = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsEnvio xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"+
                            "<LoteRps versao=\"2.03\"><NumeroLote>"+lote+"</NumeroLote><CpfCnpj>"+
-                           "<Cnpj>"+CNPJ+"</Cnpj></CpfCnpj>"+
+                           CpfCnpj+"</CpfCnpj>"+
                             (InscMunicipal != "" ?  "<InscricaoMunicipal>" + InscMunicipal + "</InscricaoMunicipal>" : "")+
                            "<QuantidadeRps>1</QuantidadeRps><ListaRps>"+
                            XMLRPS+"</ListaRps></LoteRps></EnviarLoteRpsEnvio>";

@@ -108,7 +108,7 @@ namespace Garlerex.Servicos.NFSe
                 // treats as missing, so a response path needs a directory part.
                 if (!Directory.Exists(Path.GetDirectoryName(arquivoResposta)))
                 {
-                    msgResultado = msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
+                    msgResultado = nomeFunção + "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
                     return true;
                 }
             }
