@@ -17,8 +17,7 @@ namespace Garlerex.Util
         public static string RetornaApenasNumeros(this string dados)
         {
             Regex regra = new Regex("[^\\d]");
-            string r = regra.Replace(dados, "");
-            return r;
+            return regra.Replace(dados, "");
         }
 
         /// <summary>
@@ -54,8 +53,8 @@ namespace Garlerex.Util
         public static bool ValidarCNPJ(string CNPJ)
         {
             string vrCNPJ = RetornaApenasNumeros(CNPJ);
-            int i, j;
-            string ftmt = "6543298765432";
+            int i;
+            string pesos = "6543298765432";
 
             int[] rCNPJ = new int[14];
             int[] soma = new int[2];
@@ -80,8 +79,8 @@ namespace Garlerex.Util
                 for (i = 0; i < 14; i++)
                 {
                     rCNPJ[i] = int.Parse(vrCNPJ.Substring(i, 1));
-                    if (i <= 11) soma[0] += (rCNPJ[i] * int.Parse(ftmt.Substring(i + 1, 1)));
-                    if (i <= 12) soma[1] += (rCNPJ[i] * int.Parse(ftmt.Substring(i, 1)));
+                    if (i <= 11) soma[0] += (rCNPJ[i] * int.Parse(pesos.Substring(i + 1, 1)));
+                    if (i <= 12) soma[1] += (rCNPJ[i] * int.Parse(pesos.Substring(i, 1)));
                 }
 
                 for (i = 0; i < 2; i++)

@@ -55,12 +55,8 @@ namespace NFe_DLL.Dll
 
             int tipoAmbiente = 0;
 
-            // A second instance is created only to reach the private validator. Its own Util field
-            // is separate from the one used later for sending.
-            NFeDLL _NFeDLL = new NFeDLL();
-
             // Faz validações nos parametros
-            if (_NFeDLL.nfeValidaEnviar("NFeEnviar:", arquivoPathEnviado,
+            if (nfeValidaEnviar("NFeEnviar:", arquivoPathEnviado,
                                         arquivoAutorizado, out msgResultado, siglaWS, versao))
             {
                 // retorna o erro encontrado
@@ -69,10 +65,10 @@ namespace NFe_DLL.Dll
 
             string cnpj = "";
             int iResult;
-            string inicioValid = null;
+            string msgCertificado = null;
             if (nomeCertificado.Equals(""))
             {
-                iResult = _NFeDll.PegaNomeCertificado(ref nomeCertificado, ref inicioValid);
+                iResult = _NFeUtil.PegaNomeCertificado(ref nomeCertificado, ref msgCertificado);
 
                 // When no certificate name is given, one is looked up. Only results 5401 and 5402
                 // are accepted, and any other code stops the send with "Certificado não
@@ -232,7 +228,7 @@ namespace NFe_DLL.Dll
             // This passes straight to the older synchronous routine of Util. The XML is sent as
             // text, and the out order maps dhProtocolo to the caller's dhRecbto and NFAssinada to
             // tMed.
-            return _NFeDll.EnviaNFSincrono(siglaWS, arquivoXML, nomeCertificado, versao, out msgDados, out msgRetWS, out cStat, out msgResultado,
+            return _NFeUtil.EnviaNFSincrono(siglaWS, arquivoXML, nomeCertificado, versao, out msgDados, out msgRetWS, out cStat, out msgResultado,
                                            out nroRecibo, out dhProtocolo, out NFAssinada, proxy, usuarioProxy, senha, licenca);
         }
 
@@ -262,7 +258,7 @@ namespace NFe_DLL.Dll
             // The XML text is passed by reference, so EnviaNFe2G may change the local copy.
             // Changes are not seen by the caller, because this is a value parameter. The receipt
             // number comes back only on this path.
-            return _NFeDll.EnviaNFe2G(siglaWS, ref arquivoXML, nomeCertificado, versao, out msgDados, out msgRetWS, out cStat, out msgResultado,
+            return _NFeUtil.EnviaNFe2G(siglaWS, ref arquivoXML, nomeCertificado, versao, out msgDados, out msgRetWS, out cStat, out msgResultado,
                                     out nroRecibo, out dhRecbto, out NFAssinada, proxy, usuario,
                                     senha, licenca);
 
@@ -316,7 +312,7 @@ namespace NFe_DLL.Dll
         /// This is one shared Util instance per NFeDLL object, used both for the certificate lookup
         /// and for both send modes.
         /// </summary>
-        private NFe_Util_2G.Util _NFeDll = new NFe_Util_2G.Util();
+        private NFe_Util_2G.Util _NFeUtil = new NFe_Util_2G.Util();
 
 
 
@@ -490,8 +486,8 @@ namespace NFe_DLL.Dll
         /// </summary>
         public bool EnviarCancPedProrrog(ref string XmlvParams)
         {
-            Garlerex.Servicos.NFe.EnviaCancPedProrrog EnviarPedProrroga = new Garlerex.Servicos.NFe.EnviaCancPedProrrog();
-            return EnviarPedProrroga.EnviarCancPedProrrog(ref XmlvParams);
+            Garlerex.Servicos.NFe.EnviaCancPedProrrog EnviarCancPedProrroga = new Garlerex.Servicos.NFe.EnviaCancPedProrrog();
+            return EnviarCancPedProrroga.EnviarCancPedProrrog(ref XmlvParams);
         }
 
         /// <summary>
@@ -532,8 +528,8 @@ namespace NFe_DLL.Dll
                                  out string XMLRet, out string msgRetGravacao, out int statusGravacao, out int cStat, string versao,
                                  string proxy, string usuario, string senha, string licenca, string arquivoXMLRet = "", string arquivoXMLPedido = "")
         {
-            Garlerex.Servicos.NFe.EnviaManDest EnviarManDestj = new Garlerex.Servicos.NFe.EnviaManDest();
-            return EnviarManDestj.EnviarManDest(siglaWS, tipoAmbiente, nomeCertificado, out msgDados, out msgRetWS, out msgResultado,
+            Garlerex.Servicos.NFe.EnviaManDest EnviarManDest = new Garlerex.Servicos.NFe.EnviaManDest();
+            return EnviarManDest.EnviarManDest(siglaWS, tipoAmbiente, nomeCertificado, out msgDados, out msgRetWS, out msgResultado,
                                  chaveNFe, CNPJAutor, dhEvento, tpEvento, justificativa, out nProtocolo, out dhProtocolo,
                                  out XMLRet, out msgRetGravacao, out statusGravacao, out cStat, versao,
                                  proxy, usuario, senha, licenca, arquivoXMLRet, arquivoXMLPedido);
