@@ -47,9 +47,7 @@ namespace Garlerex.Servicos.NFe
                 }
             }
 
-            string XMLOriginal;
-
-            XMLOriginal = File.ReadAllText(arquivoXMLPathOrigem);
+            string XMLOriginal = File.ReadAllText(arquivoXMLPathOrigem);
 
             // Reset so that a code left by certificate lookup cannot be read as the signing
             // result.

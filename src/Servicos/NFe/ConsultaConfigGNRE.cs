@@ -59,7 +59,7 @@ namespace Garlerex.Servicos.NFe
             //Gravar o retorno, caso tenha sido passado nome do arquivo
             if (nomeCompletoArqRetornoXML != "")
             {
-                string msgRetGravacao = "";
+                string msgRetGravacao;
                 if (!ManipulaArquivos.GravarArquivo(out msgRetGravacao, msgRetWS, nomeCompletoArqRetornoXML))
                 {
                     msgResultado = msgResultado.Trim() + "|" + msgRetGravacao;

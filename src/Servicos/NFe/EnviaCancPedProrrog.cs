@@ -157,7 +157,7 @@ namespace Garlerex.Servicos.NFe
 
             for (int i = 0; i < _raiz.ChildNodes.Count; i++)
             {
-                _nomeTag = _raiz.ChildNodes[i].Name.ToString();
+                _nomeTag = _raiz.ChildNodes[i].Name;
                 // InnerText is already trimmed here, so the later Trim calls change nothing. Senha
                 // is read from the node itself, untrimmed.
                 _conteudo = _raiz.ChildNodes[i].InnerText.Trim();

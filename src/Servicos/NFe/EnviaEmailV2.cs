@@ -63,7 +63,7 @@ namespace Garlerex.Servicos.NFe
             char[] charSeparators = new char[] { ';', ',' };
             string[] anexos = Array.ConvertAll(anexo.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries), a => a.Trim());
             string[] emailsDestinatarios = emailsDestinatario.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
-            string[] _emailsBCCs = emailsBCC.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
+            string[] emailsBCCs = emailsBCC.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
 
             // Se o nome do remetente não estiver em branco, adiciona o nome com o email do remetente
             if(!string.IsNullOrEmpty(nomeRemetente))
@@ -94,7 +94,7 @@ namespace Garlerex.Servicos.NFe
                     foreach (string emailDestinatario in emailsDestinatarios)
                         message.To.Add(MimeKit.MailboxAddress.Parse(emailDestinatario));
 
-                    foreach (string emailBCC in _emailsBCCs)
+                    foreach (string emailBCC in emailsBCCs)
                     {
                         message.Bcc.Add(MimeKit.MailboxAddress.Parse(emailBCC));
                     }

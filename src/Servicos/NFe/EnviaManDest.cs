@@ -143,7 +143,7 @@ namespace Garlerex.Servicos.NFe
         /// first failure is reported.
         /// </summary>
         private bool ValidarEnviarManDest(string NOME_FUNCAO, ref string msgResultado, string siglaWS, string versao, int tipoAmbiente,
-            string chaveNFe, string CNPJjAutor, string tpEvento, string justificativa, string arquivoXMLRet, string arquivoXMLPedido, out int cStat)
+            string chaveNFe, string CNPJAutor, string tpEvento, string justificativa, string arquivoXMLRet, string arquivoXMLPedido, out int cStat)
         {
             cStat = 0;
 
@@ -176,7 +176,7 @@ namespace Garlerex.Servicos.NFe
                 return true;
             }
 
-            if (string.IsNullOrEmpty(CNPJjAutor))
+            if (string.IsNullOrEmpty(CNPJAutor))
             {
                 msgResultado = NOME_FUNCAO + " o CNPJ/CPF é inválido, ou está em branco.";
                 cStat = -6;

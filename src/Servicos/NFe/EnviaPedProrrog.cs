@@ -178,7 +178,7 @@ namespace Garlerex.Servicos.NFe
 
             for (int i = 0; i < xmlRoot.ChildNodes.Count; i++)
             {
-                tagName = xmlRoot.ChildNodes[i].Name.ToString();
+                tagName = xmlRoot.ChildNodes[i].Name;
                 tagText = xmlRoot.ChildNodes[i].InnerText.Trim();
 
                 switch (tagName)

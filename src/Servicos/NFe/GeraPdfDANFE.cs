@@ -31,8 +31,7 @@ namespace Garlerex.Servicos.NFe
             if (ValidarGerarPdfDANFE(ref msgResultado, arquivoXMLPathOrigem, quadroRecibo, quadroFatura, quadroISSQN, separadorItem))
                 return false;
 
-            string strNotaXML;
-            strNotaXML = File.ReadAllText(arquivoXMLPathOrigem);
+            string strNotaXML = File.ReadAllText(arquivoXMLPathOrigem);
 
             // A footer is appended only when the caller supplied no [RODAPE option; the year comes
             // from the local clock.
@@ -57,7 +56,7 @@ namespace Garlerex.Servicos.NFe
             return true;
         }
 
-        private bool ValidarGerarPdfDANFE(ref string msgResultado, string pathCompletoXMLAssinar, string quadroRecibo, string quadroFatura, string quadroISSQN, string separadorItem)
+        private bool ValidarGerarPdfDANFE(ref string msgResultado, string arquivoXMLPathOrigem, string quadroRecibo, string quadroFatura, string quadroISSQN, string separadorItem)
         {
             // Comparisons are case-insensitive. Each option accepts only the letters checked here.
             if (quadroRecibo.ToUpper() != "S" && quadroRecibo.ToUpper() != "I")
@@ -85,9 +84,9 @@ namespace Garlerex.Servicos.NFe
             }
 
             // The file is checked last, so option errors are reported before a missing file.
-            if (string.IsNullOrEmpty(pathCompletoXMLAssinar) || !File.Exists(pathCompletoXMLAssinar))
+            if (string.IsNullOrEmpty(arquivoXMLPathOrigem) || !File.Exists(arquivoXMLPathOrigem))
             {
-                msgResultado = "NFeGeraDANFe: Arquivo " + pathCompletoXMLAssinar + " não localizado!";
+                msgResultado = "NFeGeraDANFe: Arquivo " + arquivoXMLPathOrigem + " não localizado!";
                 return true;
             }
 

@@ -195,7 +195,7 @@ namespace Garlerex.Servicos.NFe
 
             for (int x = 0; x < oXmlNodeCmdRet.ChildNodes.Count; x++)
             {
-                vNomeNode = oXmlNodeCmdRet.ChildNodes[x].Name.ToString();
+                vNomeNode = oXmlNodeCmdRet.ChildNodes[x].Name;
                 vInnerText = oXmlNodeCmdRet.ChildNodes[x].InnerText.Trim();
 
                 switch (vNomeNode)
@@ -313,7 +313,6 @@ namespace Garlerex.Servicos.NFe
         /// </summary>
         private string ConverteToXML(tParams vParams)
         {
-            string xmlStr;
             XDocument xOutXml;
 
             xOutXml = new XDocument(
@@ -353,9 +352,7 @@ namespace Garlerex.Servicos.NFe
                     )
                     );
 
-            xmlStr = xOutXml.ToString();
-
-            return xmlStr;
+            return xOutXml.ToString();
         }
     }
 }

@@ -75,8 +75,8 @@ namespace Garlerex.Servicos.NFe
             }
 
             // The hash covers the access key followed by the encoded receipt, in that order.
-            string hashHash = vParams.ChaveNFe + encoded;
-            hashHash = nfe.calcSha1(hashHash);
+            string hashEntrega = vParams.ChaveNFe + encoded;
+            hashEntrega = nfe.calcSha1(hashEntrega);
 
             // Local time with offset, e.g. "2024-05-01T10:20:30-03:00", is sent alongside the
             // hash.
@@ -85,7 +85,7 @@ namespace Garlerex.Servicos.NFe
             string arquivoAutorizadoCE = nfe.EnviaCENFE(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado,
                 vParams.Versao, ref vParams.MsgDados, ref vParams.MsgRetWS, ref vParams.cStat, ref vParams.MsgResultado,
                 vParams.ChaveNFe, vParams.DhEvento, vParams.NroCENFe, vParams.VerAplic, vParams.DhEntrega,
-                vParams.NDoc, vParams.xNome, vParams.LatGPS, vParams.LongGPS, hashHash, dataHoraString,
+                vParams.NDoc, vParams.xNome, vParams.LatGPS, vParams.LongGPS, hashEntrega, dataHoraString,
                 ref vParams.NroProtocolo, ref vParams.DhProtocolo, vParams.Proxy, vParams.Usuario, vParams.Senha,
                 vParams.Licenca);
 
@@ -168,24 +168,24 @@ namespace Garlerex.Servicos.NFe
         {
             string nodeNome;
             string nodeValor;
-            int i;
-            double j;
+            int intVal;
+            double doubleVal;
             tParams rParams = new tParams();
 
 
-            System.Xml.XmlDocument docVendas = new System.Xml.XmlDocument();
-            docVendas.PreserveWhitespace = true;
+            System.Xml.XmlDocument docParams = new System.Xml.XmlDocument();
+            docParams.PreserveWhitespace = true;
             // LoadXml throws on malformed input, and the exception is not caught here.
-            docVendas.LoadXml(paramsXml);
+            docParams.LoadXml(paramsXml);
 
             // Takes the root element, whether or not a declaration or a line break comes first.
-            System.Xml.XmlNode nodeRaiz = docVendas.DocumentElement;
+            System.Xml.XmlNode nodeRaiz = docParams.DocumentElement;
 
-            for (int i1 = 0; i1 < nodeRaiz.ChildNodes.Count; i1++)
+            for (int i = 0; i < nodeRaiz.ChildNodes.Count; i++)
             {
 
-                nodeNome = nodeRaiz.ChildNodes[i1].Name.ToString();
-                nodeValor = nodeRaiz.ChildNodes[i1].InnerText.Trim();
+                nodeNome = nodeRaiz.ChildNodes[i].Name;
+                nodeValor = nodeRaiz.ChildNodes[i].InnerText.Trim();
 
 
 
@@ -199,9 +199,9 @@ namespace Garlerex.Servicos.NFe
                     // LatGPS and LongGPS take a comma or a period as the decimal separator,
                     // whatever the machine settings.
                     case "TipoAmbiente":
-                        if (int.TryParse(nodeValor, out i))
+                        if (int.TryParse(nodeValor, out intVal))
                         {
-                            rParams.TipoAmbiente = i;
+                            rParams.TipoAmbiente = intVal;
                         }
                         break;
 
@@ -222,9 +222,9 @@ namespace Garlerex.Servicos.NFe
                         break;
 
                     case "cStat":
-                        if (int.TryParse(nodeValor, out i))
+                        if (int.TryParse(nodeValor, out intVal))
                         {
-                            rParams.cStat = i;
+                            rParams.cStat = intVal;
                         }
                         break;
 
@@ -241,9 +241,9 @@ namespace Garlerex.Servicos.NFe
                         break;
 
                     case "NroCENFe":
-                        if (int.TryParse(nodeValor, out i))
+                        if (int.TryParse(nodeValor, out intVal))
                         {
-                            rParams.NroCENFe = i;
+                            rParams.NroCENFe = intVal;
                         }
                         break;
 
@@ -264,16 +264,16 @@ namespace Garlerex.Servicos.NFe
                         break;
 
                     case "LatGPS":
-                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out j))
+                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal))
                         {
-                            rParams.LatGPS = j;
+                            rParams.LatGPS = doubleVal;
                         }
                         break;
 
                     case "LongGPS":
-                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out j))
+                        if (double.TryParse(nodeValor.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out doubleVal))
                         {
-                            rParams.LongGPS = j;
+                            rParams.LongGPS = doubleVal;
                         }
                         break;
 
@@ -299,7 +299,7 @@ namespace Garlerex.Servicos.NFe
 
                     case "Senha":
                         // The password is the only value kept untrimmed, so its spaces survive.
-                        rParams.Senha = nodeRaiz.ChildNodes[i1].InnerText;
+                        rParams.Senha = nodeRaiz.ChildNodes[i].InnerText;
                         break;
 
                     case "Licenca":
