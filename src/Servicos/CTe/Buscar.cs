@@ -54,7 +54,7 @@ namespace Garlerex.Servicos.CTe
 				string msgRetornoSalvar;
 				// The save result is not checked, and true is returned even if writing fails. Only
 				// the message reports the failure.
-				bool gravaArq = ManipulaArquivo.gravarArquivo(out msgRetornoSalvar, XMLRetorno, arquivoXML);
+				ManipulaArquivo.gravarArquivo(out msgRetornoSalvar, XMLRetorno, arquivoXML);
 				msgResultado = String.Join(". ", msgResultado, msgRetornoSalvar);
 				return true;
 			}

@@ -38,9 +38,9 @@ namespace Garlerex.Servicos.CTe
             // as the call's result code.
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                int c = cte.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
-                if (c > 1)
-                    return c;
+                int retorno = cte.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                if (retorno > 1)
+                    return retorno;
             }
             return cte.ConsultaCT(siglaWS, siglaUF, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, chaveCTe, proxy, usuario, senha);
         }

@@ -63,12 +63,12 @@ namespace Garlerex.Servicos.CTe
             //// Verificando ID da entrega
             ////------------------------------------------------------
             GrupoInfEntrega entrega = new GrupoInfEntrega();
-            string EntregaNSU2 = ""; 
+            string infEntregaDocumentos = ""; 
 
             // Builds the delivery-NFe group from chsNFeEntrega. Only cStat -99 is treated as
             // failure. msgResultado and cStat are overwritten here, so earlier values from licence
             // validation are lost.
-            EntregaNSU2 = entrega.InfEntrega("CTeEnviarIE:", vParams.chsNFeEntrega, out vParams.msgResultado, out vParams.cStat);
+            infEntregaDocumentos = entrega.InfEntrega("CTeEnviarIE:", vParams.chsNFeEntrega, out vParams.msgResultado, out vParams.cStat);
 
             if (vParams.cStat == -99)
             {
@@ -101,7 +101,7 @@ namespace Garlerex.Servicos.CTe
             ////------------------------------------------------------
             vParams.retornoXML = cte.EnviaIECTe(vParams.siglaWS, vParams.tipoAmbiente, vParams.NomeCertificado, vParams.versao, ref vParams.msgDados, ref vParams.msgRetWS, ref vParams.cStat, ref vParams.msgResultado,
                                                 vParams.nroSeqIECTe, vParams.chCTe, vParams.nProtCTe, vParams.dhTentativaEntrega, vParams.nroTentativaEntrega, vParams.tpMotivo, vParams.xJustMotivo, vParams.latitude, vParams.longitude,
-                                                hashEntrega, vParams.dhHashTentativaEntrega, EntregaNSU2, vParams.dhEvento,
+                                                hashEntrega, vParams.dhHashTentativaEntrega, infEntregaDocumentos, vParams.dhEvento,
                                                 ref vParams.nProtocolo, ref vParams.dtProtocolo, vParams.proxy, vParams.usuario, vParams.senha, vParams.licenca);
 
             // Statuses 27 and 15 from the send step end with false. Every other status continues
@@ -285,17 +285,17 @@ namespace Garlerex.Servicos.CTe
             tParams vParams = new tParams(); string tag;
             double vDouble; string node_value = ""; int iRet;
 
-            XmlDocument XPathDocument = new XmlDocument();
+            XmlDocument xmlDoc = new XmlDocument();
             // PreserveWhitespace keeps whitespace text nodes as children. Their names do not match
             // any case, so they are skipped.
-            XPathDocument.PreserveWhitespace = true;
+            xmlDoc.PreserveWhitespace = true;
 
-            XPathDocument.LoadXml(paramsXml);
-            XmlNode raiz = XPathDocument.DocumentElement;
+            xmlDoc.LoadXml(paramsXml);
+            XmlNode raiz = xmlDoc.DocumentElement;
 
             for (int i = 0; i < raiz.ChildNodes.Count; i++)
             {
-                tag = raiz.ChildNodes[i].Name.ToString();
+                tag = raiz.ChildNodes[i].Name;
                 node_value = raiz.ChildNodes[i].InnerText.Trim();
 
                 switch (tag)

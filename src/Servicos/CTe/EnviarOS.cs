@@ -118,13 +118,13 @@ namespace Garlerex.Servicos.CTe
 
             #region Gera o XML de protocolização e grava o arquivo em disco
 
-            string msgResultado;
+            string msgErrSaveFile;
             // The write happens only after authorization. If it fails, the method returns false
             // even though SEFAZ accepted the document, and retNumProtocolo still holds the
             // protocol; the save error follows the authority's message after a "|".
-            if (!ManipulaArquivo.gravarArquivo(out msgResultado, xmlretorno, ArquivoXMLAutorizado))
+            if (!ManipulaArquivo.gravarArquivo(out msgErrSaveFile, xmlretorno, ArquivoXMLAutorizado))
             {
-                retMsgResultado = string.Join("|", retMsgResultado, msgResultado);
+                retMsgResultado = string.Join("|", retMsgResultado, msgErrSaveFile);
                 return false;
             }
 
