@@ -30,8 +30,8 @@ namespace NFSe_DLL.Servicos
             // the send and leaves the message from the lookup.
             if (string.IsNullOrEmpty(certificado))
             {
-                int r = this.nfse.PegaNomeCertificado(ref certificado, out msgResultado);
-                if ((r < 5401) || (r > 5402))
+                int retornoCertificado = this.nfse.PegaNomeCertificado(ref certificado, out msgResultado);
+                if ((retornoCertificado < 5401) || (retornoCertificado > 5402))
                     return "";
             }
 
@@ -95,7 +95,7 @@ namespace NFSe_DLL.Servicos
             // false, so a root path fails here.
             if (System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(arquivoResposta)) == false)
             {
-                msgResultado = msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
+                msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
                 return true;
             }
 

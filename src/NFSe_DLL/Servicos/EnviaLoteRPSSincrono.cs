@@ -47,8 +47,8 @@ namespace NFSe_DLL.Servicos
             // only return codes 5401 and 5402 count as success there.
             if (string.IsNullOrEmpty(certificado))
             {
-                int r = this.nfse.PegaNomeCertificado(ref certificado, out msgResultado);
-                if ((r < 5401) || (r > 5402))
+                int retornoCertificado = this.nfse.PegaNomeCertificado(ref certificado, out msgResultado);
+                if ((retornoCertificado < 5401) || (retornoCertificado > 5402))
                     return "";
             }
 
@@ -117,7 +117,7 @@ namespace NFSe_DLL.Servicos
             // yet.
             if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(arquivoResposta)))
             {
-                msgResultado = msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
+                msgResultado = "Erro: o caminho, " + arquivoResposta + ", informado é inválido. Verifique o caminho informado!";
                 return true;
             }
 

@@ -85,8 +85,6 @@ namespace Garlerex.Servicos.NFSe
                 return false;
             }
 
-            listaMensagemRetorno = "";
-
             xmlRetorno =  NFSe.ConsultaLoteRPS(
             cdMunicipio,
             certificado,

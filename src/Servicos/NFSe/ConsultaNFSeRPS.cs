@@ -84,7 +84,7 @@ namespace Garlerex.Servicos.NFSe
             }
 
             // This helper returns true when validation fails, so true means abort.
-            if (ValidaConsultarLoteRPS("NFSeConsultaNFSeRPS:", tpAmbiente, arquivoLote, arquivoSaida, ref msgResultado))
+            if (ValidaConsultarNFSeRPS("NFSeConsultaNFSeRPS:", tpAmbiente, arquivoLote, arquivoSaida, ref msgResultado))
             {
                 return false;
             }
@@ -129,7 +129,7 @@ namespace Garlerex.Servicos.NFSe
         /// <param name="arquivoLote">Arquivo Lote</param>
         /// <param name="arquivoSaida">Arquivo Saída</param>
         /// <param name="msgResultado">Mensagem Resultante da Função</param>
-        private bool ValidaConsultarLoteRPS(string NOME_FUNCAO, int tpAmbiente, string arquivoLote, string arquivoSaida, ref string msgResultado)
+        private bool ValidaConsultarNFSeRPS(string NOME_FUNCAO, int tpAmbiente, string arquivoLote, string arquivoSaida, ref string msgResultado)
         {
             #region Valida se o parametro 'tpAmbiente' é válido
 

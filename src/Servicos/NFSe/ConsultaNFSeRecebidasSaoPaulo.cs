@@ -105,11 +105,11 @@ namespace Garlerex.Servicos.NFSe
                 return false;
             }
 
-            LoteNFe f = new LoteNFe();
+            LoteNFe servicoLoteNFe = new LoteNFe();
             // The service call authenticates with the same certificate used to sign.
-            f.ClientCertificates.Add(x509);
+            servicoLoteNFe.ClientCertificates.Add(x509);
             // Parse errors in the reply are not caught in this method.
-            string resultado = f.ConsultaNFeRecebidas(1, resultadoAssinado.ToString());
+            string resultado = servicoLoteNFe.ConsultaNFeRecebidas(1, resultadoAssinado.ToString());
 
             bool isOkRetorno = TrataRetorno(resultado, out retNFes, out retAlertas, out retErros);
 

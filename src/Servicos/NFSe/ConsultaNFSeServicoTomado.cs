@@ -288,17 +288,17 @@ namespace Garlerex.Servicos.NFSe
             string Value;
             int valInt;
             tParams Params = new tParams();
-            XmlDocument x = new XmlDocument
+            XmlDocument xmlDoc = new XmlDocument
             {
                 PreserveWhitespace = true
             };
-            x.LoadXml(paramsXml);
+            xmlDoc.LoadXml(paramsXml);
             // The root element is the parameter element, whatever comes before it.
-            XmlNode TagParam = x.DocumentElement;
+            XmlNode TagParam = xmlDoc.DocumentElement;
 
             for (int i = 0; i < TagParam.ChildNodes.Count; i++)
             {
-                Key = TagParam.ChildNodes[i].Name.ToString();
+                Key = TagParam.ChildNodes[i].Name;
                 Value = TagParam.ChildNodes[i].InnerText.Trim();
                 switch (Key)
                 {

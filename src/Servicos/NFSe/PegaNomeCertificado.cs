@@ -13,8 +13,7 @@ namespace Garlerex.Servicos.NFSe
         internal int PegarNomeCertificado(ref string nomeCertificado, out string msgResultado)
         {
             nomeCertificado = nomeCertificado.Trim();
-            int retorno = NFSe.PegaNomeCertificado(ref nomeCertificado, out msgResultado);
-            return retorno;
+            return NFSe.PegaNomeCertificado(ref nomeCertificado, out msgResultado);
         }
     }
 }
